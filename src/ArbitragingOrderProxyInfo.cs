@@ -9,7 +9,7 @@ namespace FSArbitragingWindow {
     using CRootGUI.Common;
     using CRootGUI.Common.Helpers;
     using FSArbMessages;
-    using Messages;
+    using Timeout = Cubic.Connection.Timeout;
     using Protocol;
     using System;
     using System.Collections.Generic;

@@ -11,7 +11,6 @@ using Cubic.Trade;
 using Cubic.Wizard;
 using FSArbMessages;
 using DMP;
-using FSArbitragingWindow.Notifier;
 using System.Collections.ObjectModel;
 
 namespace FSArbitragingWindow

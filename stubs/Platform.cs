@@ -1,0 +1,53 @@
+// Stand-in for the trading client platform's plug-in interface (ClientPlatformInterfaceBase).
+// The real platform is not available; this holds only what the plug-in calls.
+using System;
+using System.Windows;
+
+namespace ClientPlatformInterfaceBase
+{
+    /// <summary>
+    /// What the platform hands a plug-in at its start: its log and its main window.
+    /// </summary>
+    public interface IPlatformProxy
+    {
+        Window MainWindow { get; }
+
+        void LogErrMsg(Exception exception);
+
+        void LogErrMsg(Exception exception, string format, params object[] args);
+    }
+
+    /// <summary>
+    /// The interface through which the platform starts a plug-in.
+    /// </summary>
+    public interface IPlugin
+    {
+        void Start(IPlatformProxy proxy);
+    }
+
+    /// <summary>
+    /// The platform's proxy: writes the platform log to a text writer (standard error here).
+    /// </summary>
+    public class PlatformProxy : IPlatformProxy
+    {
+        public PlatformProxy(Window mainWindow, System.IO.TextWriter log)
+        {
+            MainWindow = mainWindow;
+            Log = log;
+        }
+
+        public Window MainWindow { get; private set; }
+
+        public System.IO.TextWriter Log { get; private set; }
+
+        public void LogErrMsg(Exception exception)
+        {
+            Log.WriteLine("{0:yyyy-MM-dd HH:mm:ss} {1}", DateTime.Now, exception);
+        }
+
+        public void LogErrMsg(Exception exception, string format, params object[] args)
+        {
+            Log.WriteLine("{0:yyyy-MM-dd HH:mm:ss} {1}", DateTime.Now, string.Format(format, args));
+        }
+    }
+}

@@ -968,7 +968,7 @@ namespace FSArbitragingWindow {
                     }
                 }
 
-                if ((DateTimeHelper.Now - item.LastFillTime).TotalMilliseconds > GlobalInfo.Config.FSellWithdrawInterval * 1000) {
+                if ((DateTimeHelper.Now - item.LastFillTime).TotalMilliseconds > GlobalInfo.Config.SSellWithdrawInterval * 1000) {
                     needWithdraw = true;
                 }
             }

@@ -214,14 +214,14 @@ namespace FSArbitragingWindow
         }
 
         /// <summary>
-        /// Turns the template into a batch order. Every non-zero detail line appears twice, once
-        /// under the futures account and once under the stock account.
+        /// Turns the template into a batch order. Each non-zero futures line goes under the futures
+        /// account and each non-zero stock line under the stock account.
         /// </summary>
         public OrderInput GetOrderInput(FSArbTRDOrderREQ req)
         {
             var input = new OrderInput();
             input.OrderMode = OrderMode.AUTOBATCH;
-            foreach (var item in req.FSArbOrderDetailsGroup.Items.Where(p => p.OrderQty != 0).ToList())
+            foreach (var item in req.FSArbOrderDetailsGroup.Items.Where(p => p.OrderQty != 0 && IsFutureLine(p)).ToList())
             {
                 // Repeats the Where filter, so lines with zero quantity never reach the order
                 // list.
@@ -239,7 +239,7 @@ namespace FSArbitragingWindow
                         RegID = TradeCenter.TraCenter.GetAcctID((long)req.FutureInternalAcctId).Account.GetMainRegIDByExchID((char)item.ExchID)
                     });
             }
-            foreach (var item in req.FSArbOrderDetailsGroup.Items.Where(p => p.OrderQty != 0).ToList())
+            foreach (var item in req.FSArbOrderDetailsGroup.Items.Where(p => p.OrderQty != 0 && !IsFutureLine(p)).ToList())
             {
                 if ((long)item.OrderQty != 0)
                     input.OrderList.Add(new OrderItem()
@@ -261,6 +261,16 @@ namespace FSArbitragingWindow
                 throw new Exception("此模板没有可下单商品");
             }
             return input;
+        }
+
+        /// <summary>
+        /// A line is a futures line when its symbol is the index future, as the confirm dialogs
+        /// resolve it.
+        /// </summary>
+        private static bool IsFutureLine(FSArbTRDOrderREQ.FSArbOrderDetails.FSArbOrderDetailsItem item)
+        {
+            var symbol = BusinessCenter.QuotationCenter.GetSymbol((char)item.ExchID + item.StkID);
+            return symbol != null && symbol.SymbolType == Cubic.Quotation.SymbolType.StockIndex;
         }
     }
 }

@@ -51,14 +51,15 @@ namespace FSArbitragingWindow
         }
 
         /// <summary>
-        /// Copies each symbol with its execute quantity into a Combo, keeping item order.
+        /// Copies each symbol with its execute quantity, status and weight into a Combo, keeping item
+        /// order.
         /// </summary>
         public static Combo convertFromCustomComboSymbolToCombo(CustomComboSymbol comboSymbol)
         {
             var comboItems = new List<ComboItem>();
             foreach (ComboSymbolItem item in comboSymbol.Items)
             {
-                var comboItem = new ComboItem(item.Symbol, item.ExecuteQty);
+                var comboItem = new ComboItem(item.Symbol, item.ExecuteQty) { Status = item.Status, Weight = item.Weight };
                 comboItems.Add(comboItem);
             }
 

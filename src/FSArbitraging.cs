@@ -1188,13 +1188,8 @@ namespace FSArbitragingWindow
 
                 if (symbol != null)
                 {
-                    cost = (FactBuyAmt - FactSellAmt + (FactOpenAmt - FactSellAmt) * FutureTradingFee.GetCustMargin(symbol.Code, symbol.ExchID, symbol.ProductID, symbol.ContractSerialNo, "SPEC").MarginRate + FactTotalFee);
+                    cost = (FactBuyAmt - FactSellAmt + (FactOpenAmt - FactCloseAmt) * FutureTradingFee.GetCustMargin(symbol.Code, symbol.ExchID, symbol.ProductID, symbol.ContractSerialNo, "SPEC").MarginRate + FactTotalFee);
                 }
-                // The cost computed just above from the margin rate is always overwritten here.
-                // This line runs whether or not the futures symbol is found, so the stored rate
-                // uses this formula: bought minus sold stock amount, plus open amount minus sold
-                // amount multiplied by the total fee.
-                cost = FactBuyAmt - FactSellAmt + (FactOpenAmt - FactSellAmt) * FactTotalFee;
             }
 
             // A zero cost leaves FactAnnualIncomeRate unchanged, so a stale rate can stay visible

@@ -1044,7 +1044,7 @@ namespace FSArbitragingWindow
                 if (!_temp_result)
                 {
                     TimeSpan interval = DateTimeHelper.Now - item.LastFillTime;
-                    if (interval.TotalMilliseconds > GlobalInfo.Config.FSellWithdrawInterval * 1000)
+                    if (interval.TotalMilliseconds > GlobalInfo.Config.SSellWithdrawInterval * 1000)
                     {
                         _temp_result = true;
                     }
@@ -1160,7 +1160,10 @@ namespace FSArbitragingWindow
                 {
                     foreach (ArbitragingOrderProxyInfo arbitragingOrderProxyInfo in OrderInfo)
                     {
-                        arbitragingOrderProxyInfo.Proxy.CommitFillOrder(10000);
+                        // Every batch's answer is kept, so refused legs can be marked below.
+                        OrderANS ans = arbitragingOrderProxyInfo.Proxy.CommitFillOrder(10000);
+                        if (result == null) result = ans;
+                        else result.OrderANSItems.AddRange(ans.OrderANSItems);
                     }
                 }
             }

@@ -109,6 +109,15 @@ namespace CRootGUI.Common.Utils
     /// </summary>
     public abstract class ConfigNode : INotifyPropertyChanged
     {
+        /// <summary>
+        /// A new node starts from its defaults; a node read from the file then takes the values
+        /// written there (XmlSerializer writes no value equal to its default).
+        /// </summary>
+        protected ConfigNode()
+        {
+            ApplyDefaults();
+        }
+
         public event PropertyChangedEventHandler PropertyChanged;
 
         protected void NotifyPropertyChanged(string propertyName)
@@ -144,10 +153,7 @@ namespace CRootGUI.Common.Utils
             return null;
         }
 
-        /// <summary>
-        /// Gives every property its [DefaultValue], as a new node has.
-        /// </summary>
-        public void ApplyDefaults()
+        private void ApplyDefaults()
         {
             foreach (PropertyInfo property in GetType().GetProperties())
             {
@@ -180,7 +186,6 @@ namespace CRootGUI.Common.Utils
             else
             {
                 config = new T();
-                config.ApplyDefaults();
             }
             config.FilePath = filePath;
             return config;

@@ -1,0 +1,41 @@
+using Cubic.Quotation;
+using Xunit;
+
+namespace FSArbitragingWindow.Tests
+{
+    public class RecordTests
+    {
+        [Fact]
+        public void Record_figures_follow_a_holding_price_change()
+        {
+            FutureTradingFee.Register("IF", 0.12, 0.000023);
+            Quotes.Future("IF2606", 4000);
+            SymbolBase stock = Quotes.Stock('0', "600020", 10);
+            var record = new FSArbitraging
+            {
+                ArbitrageStatus = 1,
+                FutureExchId = 'F',
+                FutureStkId = "IF2606",
+                FactBuyAmt = 1000000,
+                FactSellAmt = 100000,
+                FactOpenAmt = 1200000,
+                FactCloseAmt = 200000,
+                FactTotalFee = 500
+            };
+            record.StockHolding.Add(new FSArbStockHolding { ExchId = '0', StkId = "600020", CostPrice = 10, CurrentQty = 1000, RealizedIncome = 200 });
+
+            stock.KnockPrice = 11;
+
+            Assert.Equal(1000, record.StockGains, 6);
+            Assert.Equal(200, record.StockRealGains, 6);
+            Assert.Equal(700, record.RealTimePL, 6);
+            // Below close: bought - sold stock + (futures open - close) x margin rate + fees.
+            Assert.Equal(700 / (900000 + 1000000 * 0.12 + 500), record.FactAnnualIncomeRate, 12);
+
+            record.ArbitrageStatus = 4;
+            record.FactCost = 1400;
+            stock.KnockPrice = 12;
+            Assert.Equal(1700.0 / 1400, record.FactAnnualIncomeRate, 12);
+        }
+    }
+}

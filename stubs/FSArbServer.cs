@@ -275,6 +275,9 @@ namespace FSArbMessages
                 Hold(line, qty, amount);
             }
             Report(line, record);
+            // The stock trading execution report; futures lines have none.
+            if (line.OCFlag == 'O' || line.OCFlag == 'C')
+                return;
             AccountCenter.Instance.Push(new TRDKnockExecutionANS
             {
                 InternalAcctId = line.InternalAcctId,

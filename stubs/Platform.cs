@@ -24,30 +24,4 @@ namespace ClientPlatformInterfaceBase
     {
         void Start(IPlatformProxy proxy);
     }
-
-    /// <summary>
-    /// The platform's proxy: writes the platform log to a text writer (standard error here).
-    /// </summary>
-    public class PlatformProxy : IPlatformProxy
-    {
-        public PlatformProxy(Window mainWindow, System.IO.TextWriter log)
-        {
-            MainWindow = mainWindow;
-            Log = log;
-        }
-
-        public Window MainWindow { get; private set; }
-
-        public System.IO.TextWriter Log { get; private set; }
-
-        public void LogErrMsg(Exception exception)
-        {
-            Log.WriteLine("{0:yyyy-MM-dd HH:mm:ss} {1}", DateTime.Now, exception);
-        }
-
-        public void LogErrMsg(Exception exception, string format, params object[] args)
-        {
-            Log.WriteLine("{0:yyyy-MM-dd HH:mm:ss} {1}", DateTime.Now, string.Format(format, args));
-        }
-    }
 }

@@ -226,8 +226,28 @@ namespace Cubic.Trade
         /// <summary>'1' running, '2' every line complete.</summary>
         public char State { get; private set; }
 
-        public event EventHandler<OrderItemUpdateEventArgs> OrderItemUpdate;
-        public event EventHandler<StateChangedEventArgs> StateChanged;
+        private EventHandler<OrderItemUpdateEventArgs> orderItemUpdate;
+        private EventHandler<StateChangedEventArgs> stateChanged;
+
+        /// <summary>The server's records are followed only while someone listens.</summary>
+        public event EventHandler<OrderItemUpdateEventArgs> OrderItemUpdate
+        {
+            add { orderItemUpdate += value; Follow(); }
+            remove { orderItemUpdate -= value; Follow(); }
+        }
+
+        public event EventHandler<StateChangedEventArgs> StateChanged
+        {
+            add { stateChanged += value; Follow(); }
+            remove { stateChanged -= value; Follow(); }
+        }
+
+        private void Follow()
+        {
+            FSArbServer.Instance.RecordReported -= Server_RecordReported;
+            if (orderItemUpdate != null || stateChanged != null)
+                FSArbServer.Instance.RecordReported += Server_RecordReported;
+        }
 
         /// <summary>Rebuilds the batch from the server; throws when the server has no such batch.</summary>
         public void ReloadInit(long batchSerialNo, object state = null)
@@ -240,11 +260,9 @@ namespace Cubic.Trade
 
         private void Load(long batchSerialNo, List<FSArbServer.OrderLine> lines)
         {
-            FSArbServer.Instance.RecordReported -= Server_RecordReported;
             BatchSerialNo = batchSerialNo;
             OrderItemInfos = lines.Select(l => new BatchOrderProxyItemInfo(l)).ToList();
             State = OrderItemInfos.All(i => i.IsComplete) ? '2' : '1';
-            FSArbServer.Instance.RecordReported += Server_RecordReported;
         }
 
         private void Server_RecordReported(FSArbServer.OrderLine line, OrderRecord record)
@@ -252,12 +270,12 @@ namespace Cubic.Trade
             BatchOrderProxyItemInfo item = OrderItemInfos.FirstOrDefault(i => i.Line == line);
             if (item == null)
                 return;
-            var update = OrderItemUpdate;
+            var update = orderItemUpdate;
             if (update != null)
                 update(this, new OrderItemUpdateEventArgs(item, record));
             char old = State;
             State = OrderItemInfos.All(i => i.IsComplete) ? '2' : '1';
-            var changed = StateChanged;
+            var changed = stateChanged;
             if (old != State && changed != null)
                 changed(this, new StateChangedEventArgs(old, State));
         }

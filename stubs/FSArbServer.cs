@@ -41,6 +41,7 @@ namespace FSArbMessages
         private readonly List<FSArbFutureHoldingInfo> futureHoldings = new List<FSArbFutureHoldingInfo>();
         private readonly List<FSArbBatchSerialNoInfo> batchNos = new List<FSArbBatchSerialNoInfo>();
         private readonly Dictionary<long, List<OrderLine>> batches = new Dictionary<long, List<OrderLine>>();
+        private readonly List<Tuple<OrderLine, OrderRecord>> reports = new List<Tuple<OrderLine, OrderRecord>>();
         private int lastArbitrageNo;
         private long lastBatchSerialNo, lastSerialNo;
 
@@ -49,29 +50,35 @@ namespace FSArbMessages
 
         public DMP.IMessage Handle(DMP.IMessage message)
         {
+            DMP.IMessage answer;
             lock (sync)
+                answer = HandleLocked(message);
+            Flush();
+            return answer;
+        }
+
+        private DMP.IMessage HandleLocked(DMP.IMessage message)
+        {
+            if (message is QRYFSArbAccountREQ)
             {
-                if (message is QRYFSArbAccountREQ)
-                {
-                    var ans = new QRYFSArbAccountANS { ErrorMessage = Success() };
-                    ans.QueryFSArbAccountGroup.Items.AddRange(pairs);
-                    return ans;
-                }
-                if (message is SETFSArbAccountREQ)
-                    return SetAccounts((SETFSArbAccountREQ)message);
-                if (message is QRYFSArbInfoREQ)
-                {
-                    var ans = new QRYFSArbInfoANS();
-                    ans.FSArbitragingInfosGroup.Items.AddRange(records);
-                    ans.FSArbStockHoldingInfosGroup.Items.AddRange(stockHoldings);
-                    ans.FSArbFutureHoldingInfosGroup.Items.AddRange(futureHoldings);
-                    ans.FSArbBatchSerialNoGroupGroup.Items.AddRange(batchNos);
-                    return ans;
-                }
-                if (message is FSArbTRDOrderREQ)
-                    return Order((FSArbTRDOrderREQ)message);
-                throw new NotSupportedException("未知请求：" + message.GetType().Name);
+                var ans = new QRYFSArbAccountANS { ErrorMessage = Success() };
+                ans.QueryFSArbAccountGroup.Items.AddRange(pairs);
+                return ans;
             }
+            if (message is SETFSArbAccountREQ)
+                return SetAccounts((SETFSArbAccountREQ)message);
+            if (message is QRYFSArbInfoREQ)
+            {
+                var ans = new QRYFSArbInfoANS();
+                ans.FSArbitragingInfosGroup.Items.AddRange(records);
+                ans.FSArbStockHoldingInfosGroup.Items.AddRange(stockHoldings);
+                ans.FSArbFutureHoldingInfosGroup.Items.AddRange(futureHoldings);
+                ans.FSArbBatchSerialNoGroupGroup.Items.AddRange(batchNos);
+                return ans;
+            }
+            if (message is FSArbTRDOrderREQ)
+                return Order((FSArbTRDOrderREQ)message);
+            throw new NotSupportedException("未知请求：" + message.GetType().Name);
         }
 
         private static ErrorMessage Success()
@@ -210,8 +217,11 @@ namespace FSArbMessages
         /// <summary>Sends an order for qty of a line; refused when nothing is left to place or an order is live.</summary>
         public OrderANSDetailItem Place(OrderLine line, long qty, double price, char mktOrderFlag)
         {
+            OrderANSDetailItem detail;
             lock (sync)
-                return PlaceLocked(line, qty, price, mktOrderFlag);
+                detail = PlaceLocked(line, qty, price, mktOrderFlag);
+            Flush();
+            return detail;
         }
 
         private OrderANSDetailItem PlaceLocked(OrderLine line, long qty, double price, char mktOrderFlag)
@@ -249,8 +259,9 @@ namespace FSArbMessages
                 var record = new OrderRecord { OrigSerialNo = live.OrigSerialNo, StatusCode = "DS", OrderPrice = live.OrderPrice, MktOrderFlag = live.MktOrderFlag };
                 line.Records.Add(record);
                 Report(line, record);
-                return true;
             }
+            Flush();
+            return true;
         }
 
         /// <summary>
@@ -273,8 +284,9 @@ namespace FSArbMessages
                 record = new OrderRecord { OrigSerialNo = serialNo, StatusCode = "KN", OrderPrice = price, MktOrderFlag = ' ' };
                 line.Records.Add(record);
                 Hold(line, qty, amount);
+                Report(line, record);
             }
-            Report(line, record);
+            Flush();
             // The stock trading execution report; futures lines have none.
             if (line.OCFlag == 'O' || line.OCFlag == 'C')
                 return;
@@ -328,11 +340,28 @@ namespace FSArbMessages
             }
         }
 
+        /// <summary>
+        /// Records are reported after the server's lock is released, so a listener may call back.
+        /// </summary>
         private void Report(OrderLine line, OrderRecord record)
         {
+            reports.Add(Tuple.Create(line, record));
+        }
+
+        private void Flush()
+        {
+            List<Tuple<OrderLine, OrderRecord>> reported;
+            lock (sync)
+            {
+                reported = reports.ToList();
+                reports.Clear();
+            }
             var handler = RecordReported;
-            if (handler != null)
-                handler(line, record);
+            foreach (var report in reported)
+            {
+                if (handler != null)
+                    handler(report.Item1, report.Item2);
+            }
         }
     }
 }

@@ -56,7 +56,7 @@ namespace CRootGUI.Common
     /// <summary>
     /// An exact decimal number for money sums; RealValue is its value as a double.
     /// </summary>
-    public struct ExDouble : IComparable<ExDouble>
+    public struct ExDouble
     {
         private readonly decimal value;
 
@@ -86,7 +86,6 @@ namespace CRootGUI.Common
         public static bool operator >(ExDouble a, ExDouble b) { return a.value > b.value; }
         public static bool operator <(ExDouble a, ExDouble b) { return a.value < b.value; }
 
-        public int CompareTo(ExDouble other) { return value.CompareTo(other.value); }
         public override bool Equals(object obj) { return obj is ExDouble && ((ExDouble)obj).value == value; }
         public override int GetHashCode() { return value.GetHashCode(); }
         public override string ToString() { return value.ToString("0.##"); }

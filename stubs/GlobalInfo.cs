@@ -70,15 +70,11 @@ namespace Cubic.GlobalInfo
             Register("ExchID", "F", "中金所");
         }
 
-        public string Name { get; private set; }
-
-        public string Id { get; private set; }
-
         public string DisplayName { get; private set; }
 
         public static void Register(string name, string id, string displayName)
         {
-            Consts[name + "\n" + id] = new GlobalConst { Name = name, Id = id, DisplayName = displayName };
+            Consts[name + "\n" + id] = new GlobalConst { DisplayName = displayName };
         }
 
         public static GlobalConst GetGlobalConst(string name, string id)

@@ -111,14 +111,6 @@ namespace Cubic.Trade
 
     public class StateChangedEventArgs : EventArgs
     {
-        public StateChangedEventArgs(char oldState, char newState)
-        {
-            OldState = oldState;
-            NewState = newState;
-        }
-
-        public char OldState { get; private set; }
-        public char NewState { get; private set; }
     }
 
     public static class OrderPrice
@@ -277,7 +269,7 @@ namespace Cubic.Trade
             State = OrderItemInfos.All(i => i.IsComplete) ? '2' : '1';
             var changed = stateChanged;
             if (old != State && changed != null)
-                changed(this, new StateChangedEventArgs(old, State));
+                changed(this, new StateChangedEventArgs());
         }
 
         public void BeginFillOrder()

@@ -514,6 +514,9 @@ namespace FSArbitragingWindow {
                     // execution's values on top of its own.
                     var orderItem = StockHolding.ToList().FirstOrDefault(p => p.ArbitrageNo == ArbitragingNo && p.StkId == (string)ans.StkID);
                     var MktOrderItem = StockHolding.ToList().FirstOrDefault(p => p.StkId == (string)ans.StkID);
+                    if (orderItem == null) {
+                        return;
+                    }
                     orderItem.FactOpenPrice = GlobalInfo.TransformToDouble(ans.KnockNetAmt);
                     // Commission is the broker commission plus the five transfer fees of the
                     // execution.

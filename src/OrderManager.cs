@@ -18,6 +18,9 @@ namespace FSArbitragingWindow
         private OrderManager(ObservableCollection<FSArbitraging> arbitragingList)
         {
             ArbitragingList = arbitragingList;
+            // Loading the groups first touches DataManager, whose records call GetInstance back:
+            // they must find this holder, not build a second one.
+            instance = this;
             ProxyInfoItems = DataManager.GetGroupProxyData();
         }
 

@@ -117,6 +117,8 @@ namespace FSArbMessages
             FSArbitragingInfo record = records.FirstOrDefault(r => r.ArbitrageNo == request.ArbitrageNo);
             if (request.ArbitrageNo > 0 && record == null)
                 return new FSArbTRDTradeOrderANS { ErrorMessage = new ErrorMessage { ErrCode = 3, ErrMsg = "套利编号不存在" } };
+            // Only the batch that creates the record sets its futures and stock targets.
+            bool creates = record == null;
             if (record == null)
             {
                 record = new FSArbitragingInfo
@@ -132,6 +134,12 @@ namespace FSArbMessages
                     StockInternalAcctId = request.StockInternalAcctId,
                 };
                 records.Add(record);
+            }
+            else if (request.ArbitrageStatus > record.ArbitrageStatus)
+            {
+                // A higher status sent is the client's close start.
+                record.ArbitrageStatus = request.ArbitrageStatus;
+                record.CloseBeginTime = DateTimeHelper.ToLong(DateTime.Now);
             }
             long batchSerialNo = request.BatchSerialNo > 0 ? request.BatchSerialNo : ++lastBatchSerialNo;
             if (!batches.ContainsKey(batchSerialNo))
@@ -156,9 +164,9 @@ namespace FSArbMessages
                     OrigQty = detail.OrderQty,
                 };
                 batches[batchSerialNo].Add(line);
-                if (future && line.OCFlag == 'O')
+                if (creates && future && line.OCFlag == 'O')
                     record.OrderQty += line.OrigQty;
-                if (!future && line.BSType == 'B' && request.ArbitrageStatus == 0)
+                if (creates && !future && line.BSType == 'B')
                     StockHolding(line).ShouldQty += line.OrigQty;
                 OrderANSDetailItem placed = PlaceLocked(line, line.OrigQty, (double)detail.OrderPrice, ' ');
                 ans.FSArbTradeOrderANSDetailsGroup.Items.Add(new FSArbTRDTradeOrderANS.FSArbTradeOrderANSDetails.FSArbTradeOrderANSDetailsItem
@@ -277,13 +285,14 @@ namespace FSArbMessages
                 line = batches.Values.SelectMany(l => l).First(l => l.Records.Any(r => r.OrigSerialNo == serialNo));
                 qty = Math.Min(qty, line.LiveQty);
                 SymbolBase symbol = QuotationCenter.QuotCenter.GetSymbol(line.ExchID + line.StkID);
-                double amount = qty * price * (symbol != null && symbol.ContractTimes > 0 ? symbol.ContractTimes : 1);
+                int times = symbol != null && symbol.ContractTimes > 0 ? symbol.ContractTimes : 1;
+                double amount = qty * price * times;
                 line.LiveQty -= qty;
                 line.KnockQty += qty;
                 line.KnockAmt += amount;
                 record = new OrderRecord { OrigSerialNo = serialNo, StatusCode = "KN", OrderPrice = price, MktOrderFlag = ' ' };
                 line.Records.Add(record);
-                Hold(line, qty, amount);
+                Hold(line, qty, price, times);
                 Report(line, record);
             }
             Flush();
@@ -302,8 +311,9 @@ namespace FSArbMessages
             });
         }
 
-        private void Hold(OrderLine line, long qty, double amount)
+        private void Hold(OrderLine line, long qty, double price, int times)
         {
+            double amount = qty * price * times;
             FSArbitragingInfo record = records.First(r => r.ArbitrageNo == line.ArbitrageNo);
             long now = DateTimeHelper.ToLong(DateTime.Now);
             if (line.OCFlag == 'O' || line.OCFlag == 'C')
@@ -312,11 +322,14 @@ namespace FSArbMessages
                 holding.LastKnockTime = now;
                 if (line.OCFlag == 'O')
                 {
+                    holding.FutureCostPrice = (holding.FutureCostPrice * holding.CurrentQty + price * qty) / (holding.CurrentQty + qty);
                     holding.CurrentQty += qty; holding.OpenQty += qty; holding.OpenAmt += amount;
                     holding.TodayOpenQty += qty; holding.TodayOpenAmt += amount; record.FactOpenAmt += amount;
                 }
                 else
                 {
+                    double gain = (holding.FutureCostPrice - price) * times * qty;
+                    holding.RealizedIncome += holding.BSType == 'S' ? gain : -gain;
                     holding.CurrentQty -= qty; holding.CloseQty += qty; holding.CloseAmt += amount;
                     holding.TodayCloseQty += qty; holding.TodayCloseAmt += amount; record.FactCloseAmt += amount;
                 }
@@ -338,6 +351,36 @@ namespace FSArbMessages
                     holding.TodaySellQty += qty; holding.TodaySellAmt += amount; record.FactSellAmt += amount;
                 }
             }
+            Progress(record);
+        }
+
+        /// <summary>
+        /// The record's statuses after a fill: a leg is done (1) once every line of its kind is
+        /// filled, the record is opened (1) once stock buys and futures opens are, and from close
+        /// start (4) on it is 5 when one side's holdings are all at zero and 6 when both are.
+        /// </summary>
+        private void Progress(FSArbitragingInfo record)
+        {
+            List<OrderLine> lines = batches.Values.SelectMany(l => l).Where(l => l.ArbitrageNo == record.ArbitrageNo).ToList();
+            Func<Func<OrderLine, bool>, bool> done = kind => lines.Any(kind) && lines.Where(kind).All(l => l.KnockQty >= l.OrigQty);
+            if (done(l => l.OCFlag != 'O' && l.OCFlag != 'C' && l.BSType == 'B'))
+                record.StkBuyStatus = 1;
+            if (done(l => l.OCFlag != 'O' && l.OCFlag != 'C' && l.BSType == 'S'))
+                record.StkSellStatus = 1;
+            if (done(l => l.OCFlag == 'O'))
+                record.FutOpenStatus = 1;
+            if (done(l => l.OCFlag == 'C'))
+                record.FutCloseStatus = 1;
+            if (record.ArbitrageStatus == 0 && record.StkBuyStatus == 1 && record.FutOpenStatus == 1)
+                record.ArbitrageStatus = 1;
+            if (record.ArbitrageStatus < 4)
+                return;
+            bool stockClear = stockHoldings.Where(h => h.ArbitrageNo == record.ArbitrageNo).All(h => h.CurrentQty <= 0);
+            bool futureClear = futureHoldings.Where(h => h.ArbitrageNo == record.ArbitrageNo).All(h => h.CurrentQty <= 0);
+            if (stockClear && futureClear)
+                record.ArbitrageStatus = 6;
+            else if (stockClear || futureClear)
+                record.ArbitrageStatus = 5;
         }
 
         /// <summary>

@@ -68,6 +68,9 @@ namespace Cubic.GlobalInfo
             Register("ExchID", "0", "上交所");
             Register("ExchID", "1", "深交所");
             Register("ExchID", "F", "中金所");
+            // An exchange's market-order table, and the market-order types the plug-in sends.
+            Register("Exch_Mkt", "F", "Mkt_F");
+            Register("Mkt_F", "A", "对手方最优价");
         }
 
         public string DisplayName { get; private set; }

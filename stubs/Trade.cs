@@ -3,6 +3,7 @@
 // go to the arbitrage server stand-in (FSArbMessages.FSArbServer), which keeps them.
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using Cubic.Account;
 using Cubic.Connection;
@@ -129,11 +130,23 @@ namespace Cubic.Trade
     }
 
     /// <summary>One line of a batch: its orders, fills and what is still to place.</summary>
-    public class BatchOrderProxyItemInfo
+    public class BatchOrderProxyItemInfo : INotifyPropertyChanged
     {
         internal BatchOrderProxyItemInfo(FSArbServer.OrderLine line)
         {
             Line = line;
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>Its line changed: the quantities that follow the line are raised.</summary>
+        internal void OnLineChanged()
+        {
+            var handler = PropertyChanged;
+            if (handler == null)
+                return;
+            foreach (string name in new[] { "TotalKnockQty", "UnKnockQty", "DiffQty" })
+                handler(this, new PropertyChangedEventArgs(name));
         }
 
         internal FSArbServer.OrderLine Line { get; private set; }
@@ -262,6 +275,7 @@ namespace Cubic.Trade
             BatchOrderProxyItemInfo item = OrderItemInfos.FirstOrDefault(i => i.Line == line);
             if (item == null)
                 return;
+            item.OnLineChanged();
             var update = orderItemUpdate;
             if (update != null)
                 update(this, new OrderItemUpdateEventArgs(item, record));

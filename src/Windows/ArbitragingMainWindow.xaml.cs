@@ -203,6 +203,7 @@ namespace FSArbitragingWindow
             foreach (FSArbitraging record in CheckedRecords())
             {
                 var req = OrderTemplate(record);
+                req.ArbitrageStatus = ArbitrageStatus.平仓开始;
                 foreach (FSArbStockHolding holding in record.StockHolding)
                 {
                     AddLine(req, holding.Symbol, 'S', holding.CurrentQty, ' ');

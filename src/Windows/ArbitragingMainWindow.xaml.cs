@@ -26,6 +26,7 @@ namespace FSArbitragingWindow
         {
             InitializeComponent();
             FutureBox.ItemsSource = QuotationCenter.QuotCenter.Symbols.Where(p => p.SymbolType == SymbolType.StockIndex).ToList();
+            IndexBox.ItemsSource = CustomComboSymbol.CustomComboSymbols.Select(p => p.TargetIndexSymbol).Distinct().ToList();
             LoadAccounts();
             MonitorList.ItemsSource = monitors;
 
@@ -69,13 +70,17 @@ namespace FSArbitragingWindow
             monitors.Clear();
         }
 
+        /// <summary>
+        /// The monitors of the chosen future against the baskets of the chosen index.
+        /// </summary>
         private void FutureBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             DisposeMonitors();
             var future = FutureBox.SelectedItem as SymbolBase;
+            var index = IndexBox.SelectedItem as SymbolBase;
             if (future == null)
                 return;
-            foreach (Combo combo in DataService.GetCombos(future.ProductID, null))
+            foreach (Combo combo in DataService.GetCombos(future.ProductID, index == null ? null : index.ServerCode))
             {
                 monitors.Add(new ArbitragingInfo(combo, future));
             }
@@ -90,6 +95,25 @@ namespace FSArbitragingWindow
                 GlobalInfo.Config.ComboIndex = monitor.ComboSymbol.Code;
                 GlobalInfo.Config.Save();
             }
+        }
+
+        /// <summary>
+        /// Reloads the records from the server into the same list, which OrderManager, every
+        /// monitor and every order group hold.
+        /// </summary>
+        private void Reload()
+        {
+            foreach (FSArbitraging record in DataManager.ArbitragingList)
+            {
+                record.Dispose();
+            }
+            DataManager.ArbitragingList.Clear();
+            DataManager.GetArbitraging();
+        }
+
+        private void Refresh_Click(object sender, RoutedEventArgs e)
+        {
+            Reload();
         }
 
         private void UnCompleted_Click(object sender, RoutedEventArgs e)
@@ -195,6 +219,7 @@ namespace FSArbitragingWindow
             }
             AddLine(req, monitor.FutureSymbol, 'S', count, 'O');
             Place(() => new BasketOrder().GroupOrder(req, OrderTypeInfo.O));
+            Reload();
         }
 
         private void Close_Click(object sender, RoutedEventArgs e)
@@ -215,6 +240,7 @@ namespace FSArbitragingWindow
                 reqs.Add(req);
             }
             Place(() => new BasketOrder().GroupOrder(reqs, OrderTypeInfo.C));
+            Reload();
         }
 
         private void Rebalance_Click(object sender, RoutedEventArgs e)
@@ -231,6 +257,7 @@ namespace FSArbitragingWindow
                 reqs.Add(req);
             }
             Place(() => new BasketOrder().GroupOrder(reqs, OrderTypeInfo.T));
+            Reload();
         }
 
         private void StockTopUp_Click(object sender, RoutedEventArgs e)
@@ -244,6 +271,7 @@ namespace FSArbitragingWindow
                 AddLine(req, holding.Symbol, 'B', holding.ShouldQty - holding.CurrentQty, ' ');
             }
             Place(() => new BasketOrder().GroupOrder(req, OrderTypeInfo.S));
+            Reload();
         }
 
         private void FutureTopUp_Click(object sender, RoutedEventArgs e)
@@ -254,6 +282,7 @@ namespace FSArbitragingWindow
             var req = OrderTemplate(record);
             AddLine(req, QuotationCenter.QuotCenter.GetSymbol(record.FutureExchId + record.FutureStkId), 'S', record.OrderQty - record.FutureQty, 'O');
             Place(() => new BasketOrder().GroupOrder(req, OrderTypeInfo.F));
+            Reload();
         }
 
         #endregion

@@ -2,6 +2,7 @@
 // its proxy) on the platform stand-in, then starts the plug-in as the platform would. Windows only.
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using System.Windows;
 using ClientPlatformInterfaceBase;
 using Cubic.Account;
@@ -49,6 +50,20 @@ namespace FSArbitragingWindow.Example
             var pair = new SETFSArbAccountREQ { FSArbAccountGroup = new SETFSArbAccountREQ.FSArbAccount() };
             pair.FSArbAccountGroup.Items.Add(new SETFSArbAccountREQ.FSArbAccount.FSArbAccountItem { UpdateFlag = '0', FutureInternalAcctId = 1001, StockInternalAcctId = 2001 });
             Cubic.GlobalInfo.RequestCenter.ReqCenter.Request(pair);
+
+            // The exchange's part: an order still live 3 seconds after it is sent fills at its price,
+            // or at the last price when it is a market order.
+            FSArbServer.Instance.RecordReported += (line, record) =>
+            {
+                if (record.StatusCode != "NS")
+                    return;
+                Task.Delay(3000).ContinueWith(t =>
+                {
+                    double price = record.OrderPrice > 0 ? record.OrderPrice : QuotationCenter.QuotCenter.GetSymbol(line.ExchID + line.StkID).GetLastPrice();
+                    if (line.LiveQty > 0)
+                        FSArbServer.Instance.Knock(record.OrigSerialNo, line.LiveQty, price);
+                });
+            };
 
             var host = new Window { Title = "示例平台", Width = 300, Height = 120 };
             host.Show();

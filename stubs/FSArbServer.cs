@@ -351,17 +351,18 @@ namespace FSArbMessages
                     holding.TodaySellQty += qty; holding.TodaySellAmt += amount; record.FactSellAmt += amount;
                 }
             }
-            Progress(record);
+            Progress(record, line);
         }
 
         /// <summary>
-        /// The record's statuses after a fill: a leg is done (1) once every line of its kind is
-        /// filled, the record is opened (1) once stock buys and futures opens are, and from close
-        /// start (4) on it is 5 when one side's holdings are all at zero and 6 when both are.
+        /// The record's statuses after a fill: a leg is done (1) once every line of its kind in the
+        /// batch that holds the filled line is filled, the record is opened (1) once stock buys and
+        /// futures opens are, and from close start (4) on it is 5 when one side's holdings are all
+        /// at zero and 6 when both are.
         /// </summary>
-        private void Progress(FSArbitragingInfo record)
+        private void Progress(FSArbitragingInfo record, OrderLine filled)
         {
-            List<OrderLine> lines = batches.Values.SelectMany(l => l).Where(l => l.ArbitrageNo == record.ArbitrageNo).ToList();
+            List<OrderLine> lines = batches.Values.First(l => l.Contains(filled));
             Func<Func<OrderLine, bool>, bool> done = kind => lines.Any(kind) && lines.Where(kind).All(l => l.KnockQty >= l.OrigQty);
             if (done(l => l.OCFlag != 'O' && l.OCFlag != 'C' && l.BSType == 'B'))
                 record.StkBuyStatus = 1;

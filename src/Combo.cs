@@ -83,27 +83,28 @@ namespace FSArbitragingWindow
                 var errRateFlag = ComboSetting.ErrorRateFlag;
                 var errContent = ComboSetting.ErrorContent;
                 var errRateContent = ComboSetting.ErrorRateContent;
+                double errLimit, errRateLimit;
                 // Each limit counts only when its flag is set. The warning compares strictly
                 // greater than the limit and uses signed values, so a negative error never trips a
-                // positive limit.
+                // positive limit. A blank or not yet numeric limit counts as no limit.
                 if (errFlag && errRateFlag)
                 {
-                    if (!string.IsNullOrWhiteSpace(errContent) && !string.IsNullOrWhiteSpace(errRateContent))
-                        IsWarning = ((FitError > Convert.ToDouble(errContent)) || (FitErrorRate > Convert.ToDouble(errRateContent)));
+                    if (double.TryParse(errContent, out errLimit) && double.TryParse(errRateContent, out errRateLimit))
+                        IsWarning = ((FitError > errLimit) || (FitErrorRate > errRateLimit));
                     else
                         IsWarning = false;
                 }
                 else if (errFlag && !errRateFlag)
                 {
-                    if (!string.IsNullOrWhiteSpace(errContent))
-                        IsWarning = (FitError > Convert.ToDouble(errContent));
+                    if (double.TryParse(errContent, out errLimit))
+                        IsWarning = (FitError > errLimit);
                     else
                         IsWarning = false;
                 }
                 else if (!errFlag && errRateFlag)
                 {
-                    if (!string.IsNullOrWhiteSpace(errRateContent))
-                        IsWarning = FitErrorRate > Convert.ToDouble(errRateContent);
+                    if (double.TryParse(errRateContent, out errRateLimit))
+                        IsWarning = FitErrorRate > errRateLimit;
                     else
                         IsWarning = false;
                 }

@@ -68,8 +68,7 @@ namespace FSArbitragingWindow
         }
 
         /// <summary>
-        /// Sums DiffQty over every listed batch. A batch that fails to reload is skipped silently,
-        /// and the proxy left from any earlier reload is then reused.
+        /// Sums DiffQty over every listed batch. A batch that fails to reload is skipped silently.
         /// </summary>
         public static long GetNeedQty(List<long> batchSerialNo, string stkID, char bsType, char ocFlag)
         {
@@ -83,7 +82,7 @@ namespace FSArbitragingWindow
                 }
                 catch (Exception)
                 { 
-                    
+                    continue;
                 }
                 // A char's string form is never empty, so this test is false only for whitespace
                 // chars such as ' '.

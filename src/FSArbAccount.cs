@@ -149,9 +149,13 @@ namespace FSArbitragingWindow
                     else
                     {
                         account = editor.ArbAccount;
+                        // The accounts are the set's sort keys, so the pair leaves the set while
+                        // they change and goes back in at its new place.
+                        MyAccounts.Remove(account);
                         account.SAccount = editor.SAccount;
                         account.FAccount = editor.FAccount;
                         account.SequenceNo = editor.SequenceNo;
+                        MyAccounts.Add(account);
 
                         OnAccountChanged(account, 'U');
 

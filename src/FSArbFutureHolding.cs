@@ -95,6 +95,8 @@ namespace FSArbitragingWindow
             get { return stkId; }
             set
             {
+                // The earlier symbol's events are left first.
+                Dispose();
                 stkId = value;
                 // The key is ExchId followed by StkId, e.g. 'A' and "123" give "A123". Set ExchId
                 // first; otherwise the key starts with the default '\0' character.
@@ -204,10 +206,7 @@ namespace FSArbitragingWindow
             set
             {
                 futureCostPrice = value;
-                // This uses a fixed multiplier of 300 and no quantity. The next SetFloatPL call
-                // replaces it with ContractTimes × CurrentQty. Example: cost 4000 and last 3990
-                // give (4000 − 3990) × 300 = 3000.
-                this.FloatFL = (FutureCostPrice - this.NewPrice) * 300;
+                SetFloatPL();
                 this.OnPropertyChanged(() => this.FutureCostPrice);
             }
         }

@@ -54,6 +54,8 @@ namespace FSArbitragingWindow
             get { return stkId; }
             set
             {
+                // The earlier symbol's events are left first.
+                Dispose();
                 stkId = value;
                 // The key is ExchId followed by StkId, so ExchId must be set first.
                 this.symbol = QuotationCenter.QuotCenter.GetSymbol(this.exchId + this.stkId);

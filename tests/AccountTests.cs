@@ -10,6 +10,7 @@ namespace FSArbitragingWindow.Tests
     {
         private static readonly FAccountInfo F1 = Account(new FAccountInfo(), 101, "F001");
         private static readonly FAccountInfo F2 = Account(new FAccountInfo(), 102, "F002");
+        private static readonly FAccountInfo F0 = Account(new FAccountInfo(), 100, "F000");
         private static readonly SAccountInfo S1 = Account(new SAccountInfo(), 201, "S001");
         private static readonly SAccountInfo S2 = Account(new SAccountInfo(), 202, "S002");
 
@@ -68,10 +69,16 @@ namespace FSArbitragingWindow.Tests
                 Assert.True(updated.Item1);
                 Assert.Equal(5, added.Item2.SequenceNo);
 
+                // A pair whose futures account changes takes its new place among the pairs.
+                SetPair('0', 100, 202);
+                editor.FAccount = F0;
+                Assert.True(editor.Commit().Item1);
+                Assert.Same(added.Item2, FSArbAccount.Accounts.First());
+
                 Assert.True(added.Item2.Remove());
                 Assert.DoesNotContain(added.Item2, FSArbAccount.Accounts);
                 Assert.False(added.Item2.Remove());
-                Assert.Equal(new[] { 'A', 'U', 'D' }, changes);
+                Assert.Equal(new[] { 'A', 'U', 'U', 'D' }, changes);
             }
             finally
             {

@@ -60,6 +60,9 @@ namespace FSArbitragingWindow.Tests
             setting.ErrorContent = "10";
             setting.ErrorFlag = true;
             Assert.True(combo.IsWarning);
+            // A limit still being typed is no limit yet.
+            setting.ErrorContent = "1-";
+            Assert.False(combo.IsWarning);
             setting.ErrorContent = "30";
             Assert.False(combo.IsWarning);
 

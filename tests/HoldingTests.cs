@@ -21,9 +21,12 @@ namespace FSArbitragingWindow.Tests
             Assert.Equal(2394000, holding.MarketValue);
             Assert.Equal(12000, holding.FloatFL);
 
+            holding.FutureCostPrice = 4020;
+            Assert.Equal(18000, holding.FloatFL);
+
             holding.Dispose();
             future.KnockPrice = 3980;
-            Assert.Equal(12000, holding.FloatFL);
+            Assert.Equal(18000, holding.FloatFL);
         }
 
         [Fact]

@@ -47,8 +47,8 @@ namespace FSArbitragingWindow.Tests
             Assert.Equal(1100, DataService.GetNeedQty(batches, "600010", 'B', ' '));
             Assert.Equal(0, DataService.GetNeedQty(batches, "600010", 'S', ' '));
             Assert.Equal(2, DataService.GetNeedQty(batches, "IF2603", ' ', 'O'));
-            // A batch the server does not hold is skipped.
-            Assert.Equal(500, DataService.GetNeedQty(new List<long> { 987654, second.BatchSerialNo }, "600010", 'B', ' '));
+            // A batch the server does not hold is skipped, before or after one it holds.
+            Assert.Equal(500, DataService.GetNeedQty(new List<long> { 987654, second.BatchSerialNo, 987655 }, "600010", 'B', ' '));
         }
     }
 }

@@ -220,8 +220,8 @@ namespace FSArbitragingWindow
                     // already added stay, and the loop goes on with the next record.
                     try
                     {
-                        // If the batch group is null, this throws, and the empty catch below skips
-                        // the record.
+                        // If the batch group is null, this throws, and the catch below logs it and
+                        // skips the record.
                         var batchSerialNos = from p in ans.FSArbBatchSerialNoGroupGroup
                                              where p.ArbitrageNo == item.ArbitrageNo
                                              select p.BatchSerialNo;
@@ -255,8 +255,10 @@ namespace FSArbitragingWindow
                             }
                         }
                     }
-                    catch (Exception)
-                    { }
+                    catch (Exception ex)
+                    {
+                        GlobalInfo.PlatformProxy.LogErrMsg(ex, "获取期现套利批次异常：{0}", new object[] { ex.ToString() });
+                    }
                 }
             }
             return items;

@@ -1039,10 +1039,9 @@ namespace FSArbitragingWindow
         }
 
         /// <summary>
-        /// Replacing the collection recomputes all stock figures and subscribes every stock symbol.
-        /// sLi only grows, so symbols from earlier assignments are subscribed again. The
-        /// CollectionChanged handler stays attached to the collection assigned at construction, not
-        /// to the new one.
+        /// Replacing the collection lets go of the old one: its handlers come off, its symbols are
+        /// unsubscribed and the holdings the new one lacks are disposed. Then all stock figures
+        /// are recomputed, and the new collection and its holdings are followed and subscribed.
         /// </summary>
         public ObservableCollection<FSArbStockHolding> StockHolding
         {
@@ -1052,13 +1051,25 @@ namespace FSArbitragingWindow
             }
             set
             {
+                stockHolding.CollectionChanged -= StockHolding_CollectionChanged;
+                foreach (FSArbStockHolding item in stockHolding)
+                {
+                    item.PropertyChanged -= new System.ComponentModel.PropertyChangedEventHandler(FSArbStockHolding_PropertyChanged);
+                    if (!value.Contains(item))
+                        item.Dispose();
+                }
+                RemoveSubscribe(stockHolding.Select(p => p.Symbol).ToList());
+                sLi.Clear();
+
                 stockHolding = value;
+                stockHolding.CollectionChanged += StockHolding_CollectionChanged;
+                sOldlist = stockHolding.ToList();
 
                 SetStockFloatFl();
 
-                SetRealFloatFl();
-
                 SetStockRealizeIncome();
+
+                SetRealFloatFl();
 
                 SetStockFillCount();
 
@@ -1084,11 +1095,23 @@ namespace FSArbitragingWindow
             {
                 return futureHolding;
             }
-            // Same as for stocks: the totals are recomputed, then the new symbols are appended to
-            // fLi and fLi is subscribed as a whole.
+            // Same as for stocks: the old collection is let go, the totals are recomputed, then
+            // the new symbols are gathered in fLi and subscribed.
             set
             {
+                futureHolding.CollectionChanged -= FutureHolding_CollectionChanged;
+                foreach (FSArbFutureHolding item in futureHolding)
+                {
+                    item.PropertyChanged -= new System.ComponentModel.PropertyChangedEventHandler(FSArbFutureHolding_PropertyChanged);
+                    if (!value.Contains(item))
+                        item.Dispose();
+                }
+                RemoveSubscribe(futureHolding.Select(p => p.Symbol).ToList());
+                fLi.Clear();
+
                 futureHolding = value;
+                futureHolding.CollectionChanged += FutureHolding_CollectionChanged;
+                fOldList = futureHolding.ToList();
 
                 // 设置数量
                 SetFutureQty();
@@ -1267,9 +1290,9 @@ namespace FSArbitragingWindow
                 if (item.ShouldQty - (item.CurrentQty + diffPositive) > 0)
                 {
                     i++;
-                    // The symbol is dereferenced without a null check, so every held stock must
-                    // resolve in QuotationCenter before this runs.
-                    if (symbol.Status != SymbolStatus.Close)
+                    // A stock that does not resolve in QuotationCenter is not counted as
+                    // tradable.
+                    if (symbol != null && symbol.Status != SymbolStatus.Close)
                     {
                         j++;
                     }
@@ -1280,7 +1303,7 @@ namespace FSArbitragingWindow
                 if (item.CurrentQty - diffNagative - item.ShouldQty > 0)
                 {
                     turtleCount++;
-                    if (symbol.Status != SymbolStatus.Close)
+                    if (symbol != null && symbol.Status != SymbolStatus.Close)
                     {
                         turtleFill++;
                     }

@@ -511,7 +511,7 @@ namespace FSArbitragingWindow {
                     var order = ArbitragingList.FirstOrDefault(p => p.ArbitrageNo == ArbitragingNo);
                     // orderItem is this arbitrage's holding for the stock. MktOrderItem is the
                     // first holding for the same stock in any arbitrage. It accumulates each
-                    // execution's values on top of its own.
+                    // execution's values on top of its own, unless it is orderItem itself.
                     var orderItem = StockHolding.ToList().FirstOrDefault(p => p.ArbitrageNo == ArbitragingNo && p.StkId == (string)ans.StkID);
                     var MktOrderItem = StockHolding.ToList().FirstOrDefault(p => p.StkId == (string)ans.StkID);
                     if (orderItem == null) {
@@ -524,6 +524,9 @@ namespace FSArbitragingWindow {
                     orderItem.FactOpenArAmt = GlobalInfo.TransformToDouble(ans.ArbitrageKnockAmt);
                     orderItem.FactOpenQty = ans.StkOptKnockQty;
                     orderItem.FactOpenKnockQty = ans.KnockQty;
+                    if (MktOrderItem == orderItem) {
+                        return;
+                    }
                     MktOrderItem.FactOpenPrice = MktOrderItem.FactOpenPrice + orderItem.FactOpenPrice;
                     MktOrderItem.FactOpenCommission = MktOrderItem.FactOpenCommission + orderItem.FactOpenCommission;
                     MktOrderItem.FactOpenArAmt = MktOrderItem.FactOpenArAmt + orderItem.FactOpenArAmt;
@@ -636,13 +639,11 @@ namespace FSArbitragingWindow {
                                         isStkClear = false;
                                     }
 
-                                    foreach (var fut in _orderFutItems) {
-                                        if (fut.CurrentQty <= 0) {
-                                            isFutClear = true;
-                                        }
-                                        else {
-                                            isFutClear = false;
-                                        }
+                                    if (_orderFutItems.All(p => p.CurrentQty <= 0)) {
+                                        isFutClear = true;
+                                    }
+                                    else {
+                                        isFutClear = false;
                                     }
 
                                     if (isStkClear && isFutClear == true) {
@@ -655,13 +656,11 @@ namespace FSArbitragingWindow {
                                 }
                                 else if (_orderStkItems != null && _orderStkItems.Count() == 0 && _orderFutItems != null && _orderFutItems.Count() > 0) {
 
-                                    foreach (var fut in _orderFutItems) {
-                                        if (fut.CurrentQty <= 0) {
-                                            isFutClear = true;
-                                        }
-                                        else {
-                                            isFutClear = false;
-                                        }
+                                    if (_orderFutItems.All(p => p.CurrentQty <= 0)) {
+                                        isFutClear = true;
+                                    }
+                                    else {
+                                        isFutClear = false;
                                     }
 
                                     if (isFutClear) {
@@ -741,7 +740,9 @@ namespace FSArbitragingWindow {
                             }
                             catch (Exception ex) {
                                 IsException = true;
-                                MessageBox.Show(ex.Message, "警告", MessageBoxButton.OK, MessageBoxImage.Hand);
+                                CommonDispatcher.Dispatcher.BeginInvoke(new Action(() => {
+                                    MessageBox.Show(ex.Message, "警告", MessageBoxButton.OK, MessageBoxImage.Hand);
+                                }));
                             }
                             finally {
                                 // Runs even when the fill throws, so a failure does not leave the
@@ -884,22 +885,24 @@ namespace FSArbitragingWindow {
                 }
             }
             if (fillOrder) {
-                this.Proxy.BeginFillOrder();
-                foreach (ArbitragingOrderProxyItem item in AllOrderProxyItems) {
-                    if (item.IsChecked && item.Item.CanFillOrder() && IsNeedWithdrawAndOrder(item)) {
-                        if (item.Item.Symbol.SymbolType == SymbolType.StockIndex && ((item.Item.BSType == 'B' && GlobalInfo.Config.FBuyPriceStrategy == "MP")
-                            || (item.Item.BSType == 'S' && GlobalInfo.Config.FSellPriceStrategy == "MP"))) {
-                            Proxy.AppendFillOrderItem(item.Item, OrderPriceType.OppoBestPrice, 0, 'A');
-                        }
-                        else {
-                            Proxy.AppendFillOrderItem(item.Item, OrderPriceType.LimitPrice, GetPrice(item.Item.Symbol, item.Item.BSType, item.Item.DiffQty));
-                        }
-                        // Stamping the fill time here means the withdraw pass below skips this
-                        // item during the same tick, because its interval restarts from now.
-                        item.LastFillTime = DateTimeHelper.Now;
-                    }
-                }
+                // A throw while starting, pricing or appending the batch takes the same way as
+                // one from the commit, so IsFilling is released.
                 try {
+                    this.Proxy.BeginFillOrder();
+                    foreach (ArbitragingOrderProxyItem item in AllOrderProxyItems) {
+                        if (item.IsChecked && item.Item.CanFillOrder() && IsNeedWithdrawAndOrder(item)) {
+                            if (item.Item.Symbol.SymbolType == SymbolType.StockIndex && ((item.Item.BSType == 'B' && GlobalInfo.Config.FBuyPriceStrategy == "MP")
+                                || (item.Item.BSType == 'S' && GlobalInfo.Config.FSellPriceStrategy == "MP"))) {
+                                Proxy.AppendFillOrderItem(item.Item, OrderPriceType.OppoBestPrice, 0, 'A');
+                            }
+                            else {
+                                Proxy.AppendFillOrderItem(item.Item, OrderPriceType.LimitPrice, GetPrice(item.Item.Symbol, item.Item.BSType, item.Item.DiffQty));
+                            }
+                            // Stamping the fill time here means the withdraw pass below skips this
+                            // item during the same tick, because its interval restarts from now.
+                            item.LastFillTime = DateTimeHelper.Now;
+                        }
+                    }
                     if (!IsException) {
                         this.Proxy.CommitFillOrder(10000);
                     }
@@ -996,8 +999,9 @@ namespace FSArbitragingWindow {
         }
 
         /// <summary>
-        /// Manual fill of the checked items. It throws if none of them can be filled. It returns
-        /// null without sending anything if another fill is in progress.
+        /// Manual fill of the checked items. It throws if none of them can be filled, or if the
+        /// batch cannot be built. It returns null without sending anything if another fill is in
+        /// progress.
         /// </summary>
         public OrderANS FillOrder () {
             if (!this.AllOrderProxyItems.Any(x => x is ArbitragingOrderProxyItem && (x as ArbitragingOrderProxyItem).IsChecked && (x as ArbitragingOrderProxyItem).Item != null && (x as ArbitragingOrderProxyItem).Item.CanFillOrder())) {
@@ -1013,52 +1017,57 @@ namespace FSArbitragingWindow {
                     IsFilling = true;
                 }
             }
-            this.Proxy.BeginFillOrder();
-            foreach (ArbitragingOrderProxyItem item in AllOrderProxyItems) {
-                if (item.IsChecked && item.Item != null && item.Item.CanFillOrder()) {
-                    if (item.Item.Symbol.SymbolType == SymbolType.StockIndex && ((item.Item.BSType == 'B' && GlobalInfo.Config.FBuyPriceStrategy == "MP")
-                        || (item.Item.BSType == 'S' && GlobalInfo.Config.FSellPriceStrategy == "MP"))) {
-                        Proxy.AppendFillOrderItem(item.Item, OrderPriceType.OppoBestPrice, 0, 'A');
-                    }
-                    else {
-                        Proxy.AppendFillOrderItem(item.Item, OrderPriceType.LimitPrice, GetPrice(item.Item.Symbol, item.Item.BSType, item.Item.DiffQty));
-                    }
-
-                    item.LastFillTime = DateTimeHelper.Now;
-                }
-            }
+            // The flag is released however the fill ends, so a throw does not lock out later
+            // fills.
             try {
+                this.Proxy.BeginFillOrder();
+                foreach (ArbitragingOrderProxyItem item in AllOrderProxyItems) {
+                    if (item.IsChecked && item.Item != null && item.Item.CanFillOrder()) {
+                        if (item.Item.Symbol.SymbolType == SymbolType.StockIndex && ((item.Item.BSType == 'B' && GlobalInfo.Config.FBuyPriceStrategy == "MP")
+                            || (item.Item.BSType == 'S' && GlobalInfo.Config.FSellPriceStrategy == "MP"))) {
+                            Proxy.AppendFillOrderItem(item.Item, OrderPriceType.OppoBestPrice, 0, 'A');
+                        }
+                        else {
+                            Proxy.AppendFillOrderItem(item.Item, OrderPriceType.LimitPrice, GetPrice(item.Item.Symbol, item.Item.BSType, item.Item.DiffQty));
+                        }
 
-                if (!IsException) {
-                    ansMsg = this.Proxy.CommitFillOrder(10000);
+                        item.LastFillTime = DateTimeHelper.Now;
+                    }
                 }
-            }
-            catch (Exception ex) {
-                IsException = true;
-                MessageBox.Show(ex.Message, "警告", MessageBoxButton.OK, MessageBoxImage.Hand);
-            }
+                try {
 
-            // Failed lines of a partial success are matched back to rows by exchange id and trade
-            // code, and marked '3'.
-            if (ansMsg != null && !ansMsg.IsOrderAllSuccess) {
-                foreach (var item in ansMsg.OrderANSItems) {
-                    if (item.ErrCode != 0) {
-                        var order = AllOrderProxyItems.FirstOrDefault(x => {
-                            var _item = x as ArbitragingOrderProxyItem;
-                            if (_item == null || _item.Item == null) {
-                                return false;
-                            }
-                            else {
-                                return _item.Item.Symbol.ExchID == item.ExchID && _item.Item.Symbol.TradeCode == item.StkID;
-                            }
-                        }) as ArbitragingOrderProxyItem;
-                        if (order != null)
-                            order.Status = '3';
+                    if (!IsException) {
+                        ansMsg = this.Proxy.CommitFillOrder(10000);
+                    }
+                }
+                catch (Exception ex) {
+                    IsException = true;
+                    MessageBox.Show(ex.Message, "警告", MessageBoxButton.OK, MessageBoxImage.Hand);
+                }
+
+                // Failed lines of a partial success are matched back to rows by exchange id and
+                // trade code, and marked '3'.
+                if (ansMsg != null && !ansMsg.IsOrderAllSuccess) {
+                    foreach (var item in ansMsg.OrderANSItems) {
+                        if (item.ErrCode != 0) {
+                            var order = AllOrderProxyItems.FirstOrDefault(x => {
+                                var _item = x as ArbitragingOrderProxyItem;
+                                if (_item == null || _item.Item == null) {
+                                    return false;
+                                }
+                                else {
+                                    return _item.Item.Symbol.ExchID == item.ExchID && _item.Item.Symbol.TradeCode == item.StkID;
+                                }
+                            }) as ArbitragingOrderProxyItem;
+                            if (order != null)
+                                order.Status = '3';
+                        }
                     }
                 }
             }
-
-            IsFilling = false;
+            finally {
+                IsFilling = false;
+            }
             return ansMsg;
         }
 
@@ -1091,12 +1100,17 @@ namespace FSArbitragingWindow {
         }
 
         /// <summary>
-        /// Only the quote subscription is released here. Later calls find it null and do nothing.
+        /// Releases the quote subscription, the account and batch listeners and the auto-fill
+        /// timer. Later calls find the subscription null and do nothing.
         /// </summary>
         public void Dispose () {
             if (this.SubProxy != null && !this.SubProxy.IsDisposed) {
                 this.SubProxy.Dispose();
                 this.SubProxy = null;
+                AccountCenter.Instance.AccountRTSEvent -= new EventHandler<AccountRTSEventArgs>(AccountChangedRTSHandler);
+                this.Proxy.OrderItemUpdate -= new EventHandler<OrderItemUpdateEventArgs>(Proxy_OrderItemUpdate);
+                this.Proxy.StateChanged -= new EventHandler<StateChangedEventArgs>(Proxy_StateChanged);
+                OrderTimer.Dispose();
             }
         }
 

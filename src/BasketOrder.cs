@@ -167,9 +167,10 @@ namespace FSArbitragingWindow
             }
             // Waits up to 15000 ms, i.e. 15 seconds, for the answer.
             var ans = BusinessCenter.RequestCenter.Request(Request, (Timeout)15000) as FSArbTRDTradeOrderANS;
-            // A null ErrCode is treated as success. Returning null leaves Answer and the other
-            // state from any earlier call unchanged.
-            if (ans.ErrorMessage != null && ans.ErrorMessage.ErrCode != null && ans.ErrorMessage.ErrCode != ErrorMessages.SUCCESS)
+            // No answer of this type (a time-out or another message) is a failure; a null ErrCode
+            // is treated as success. Returning null leaves Answer and the other state from any
+            // earlier call unchanged.
+            if (ans == null || ans.ErrorMessage != null && ans.ErrorMessage.ErrCode != null && ans.ErrorMessage.ErrCode != ErrorMessages.SUCCESS)
             {
                 return null;
             }

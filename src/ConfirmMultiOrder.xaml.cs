@@ -139,7 +139,7 @@ namespace FSArbitragingWindow
                             futureSellAmt = (double)((ExDouble)futureSellAmt + item.OrderPrice * (ExDouble)item.OrdQty);
                             futureCount += 1;
                         }
-                        else if (item.OCFlag == 'C' && item.Symbol.SymbolType == SymbolType.StockOption)
+                        else if (item.OCFlag == 'C' && item.Symbol.SymbolType == SymbolType.StockIndex)
                         {
                             // Closes are scaled by the contract multiplier. For example, price
                             // 4000, quantity 2 and ContractTimes 300 give 2,400,000.

@@ -174,7 +174,7 @@ namespace FSArbitragingWindow
                         stockBuyAmt = (double)((ExDouble)stockBuyAmt + item.OrderPrice * (ExDouble)item.OrdQty);
                         stockBuyCount += 1;
                     }
-                    else if (item.BSType == 'S' && item.Symbol.SymbolType == SymbolType.StockOption)
+                    else if (item.BSType == 'S' && item.Symbol.SymbolType == SymbolType.StockIndex)
                     {
                         // A MktOrderFlag of ' ' uses the entered price. Any other flag prices the
                         // order with the "MP" strategy price for a sell of that quantity (Item1 of

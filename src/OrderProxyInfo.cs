@@ -110,20 +110,24 @@ namespace FSArbitragingWindow
                     IsAllComplete = false;
                 }
                 
-                // The timer is created stopped, with no due time and no period. Only AutoFill
-                // starts it, so AutoFill and StopAutoFill need at least one Add to have happened
-                // first. Each Add replaces the reference.
-                OrderTimer = new Timer(new TimerCallback(TimerProc));
+                // The timer is created stopped, on the first Add, with no due time and no
+                // period. Only AutoFill starts it, so AutoFill and StopAutoFill need at least one
+                // Add to have happened first. Later Adds keep it, so StopAutoFill stops a running
+                // auto fill.
+                if (OrderTimer == null)
+                    OrderTimer = new Timer(new TimerCallback(TimerProc));
 
             }
             else if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Remove)
             {
-                // Removal takes the legs off both lists, but this handler does not detach the
-                // proxy events attached on Add.
+                // Removal takes the legs off both lists and detaches the proxy events attached on
+                // Add.
                 if (e.OldItems == null)
                     return;
                 foreach (ArbitragingOrderProxyInfo orderProxyInfo in e.OldItems)
                 {
+                    orderProxyInfo.Proxy.OrderItemUpdate -= Proxy_OrderItemUpdate;
+                    orderProxyInfo.Proxy.StateChanged -= Proxy_StateChanged;
                     foreach (ArbitragingOrderProxyItemBase allOrderProxyItem in orderProxyInfo.AllOrderProxyItems)
                     {
                         AllOrderProxyItems.Remove(allOrderProxyItem);
@@ -862,6 +866,11 @@ namespace FSArbitragingWindow
                 return;
             }
 
+            // The tick works on copies, legs taken before batches so that every leg's batch is
+            // there: a batch added meanwhile on the UI thread waits for the next tick.
+            var proxyItems = AllOrderProxyItems.ToList();
+            var orderInfos = OrderInfo.ToList();
+
             //保证补单方式跟挂单方式一致
             bool lockSuccess = true;
             // If a push-triggered or manual fill holds IsFilling, the fill phase is skipped for
@@ -874,50 +883,52 @@ namespace FSArbitragingWindow
 
             if (lockSuccess)
             {
-                // Every batch is opened before any item is appended, so each batch can collect the
-                // items that match its BatchSerialNo. They are then committed together.
-                foreach (ArbitragingOrderProxyInfo arbitragingOrderProxyInfo in OrderInfo)
-                {
-                    arbitragingOrderProxyInfo.Proxy.BeginFillOrder();
-                }
-
-                foreach (ArbitragingOrderProxyInfo.ArbitragingOrderProxyItem item in AllOrderProxyItems)
-                {
-                    // A leg is re-placed only when it is checked, fillable now, and its interval
-                    // since LastFillTime has passed.
-                    if (item.IsChecked && item.Item.CanFillOrder() && IsNeedWithdrawAndOrder(item))
-                    {
-                        if (item.Item.Symbol.SymbolType == SymbolType.MoniFuture && ((item.Item.BSType == 'B' && GlobalInfo.Config.FBuyPriceStrategy == "MP") || (item.Item.BSType == 'S' && GlobalInfo.Config.FSellPriceStrategy == "MP")))
-                        {
-                            // A leg whose batch is not in OrderInfo is skipped, but its
-                            // LastFillTime is still refreshed below.
-                            ArbitragingOrderProxyInfo temp = OrderInfo.FirstOrDefault(p => p.BatchSerialNo == item.BatchSerialNo);
-                            if (temp != null)
-                            {
-                                temp.Proxy.AppendFillOrderItem(item.Item, OrderPriceType.Special, 0, 'A');
-                            }
-                        }
-                        else
-                        {
-                            ArbitragingOrderProxyInfo temp = OrderInfo.FirstOrDefault(p => p.BatchSerialNo == item.BatchSerialNo);
-                            if (temp != null)
-                            {
-                                temp.Proxy.AppendFillOrderItem(item.Item, OrderPriceType.ByPrice,
-                                                            GetPrice(item.Item.Symbol, item.Item.BSType, item.Item.DiffQty),
-                                                            ' ');
-                            }
-                        }
-
-                        //记录成交时间
-                        item.LastFillTime = DateTimeHelper.Now;
-                    }
-                }
-
+                // A throw while opening, pricing or appending takes the same way as one from the
+                // commit, so IsFilling is released.
                 try
                 {
+                    // Every batch is opened before any item is appended, so each batch can collect
+                    // the items that match its BatchSerialNo. They are then committed together.
+                    foreach (ArbitragingOrderProxyInfo arbitragingOrderProxyInfo in orderInfos)
+                    {
+                        arbitragingOrderProxyInfo.Proxy.BeginFillOrder();
+                    }
+
+                    foreach (ArbitragingOrderProxyInfo.ArbitragingOrderProxyItem item in proxyItems)
+                    {
+                        // A leg is re-placed only when it is checked, fillable now, and its
+                        // interval since LastFillTime has passed.
+                        if (item.IsChecked && item.Item.CanFillOrder() && IsNeedWithdrawAndOrder(item))
+                        {
+                            if (item.Item.Symbol.SymbolType == SymbolType.MoniFuture && ((item.Item.BSType == 'B' && GlobalInfo.Config.FBuyPriceStrategy == "MP") || (item.Item.BSType == 'S' && GlobalInfo.Config.FSellPriceStrategy == "MP")))
+                            {
+                                // A leg whose batch is not in OrderInfo is skipped, but its
+                                // LastFillTime is still refreshed below.
+                                ArbitragingOrderProxyInfo temp = orderInfos.FirstOrDefault(p => p.BatchSerialNo == item.BatchSerialNo);
+                                if (temp != null)
+                                {
+                                    temp.Proxy.AppendFillOrderItem(item.Item, OrderPriceType.Special, 0, 'A');
+                                }
+                            }
+                            else
+                            {
+                                ArbitragingOrderProxyInfo temp = orderInfos.FirstOrDefault(p => p.BatchSerialNo == item.BatchSerialNo);
+                                if (temp != null)
+                                {
+                                    temp.Proxy.AppendFillOrderItem(item.Item, OrderPriceType.ByPrice,
+                                                                GetPrice(item.Item.Symbol, item.Item.BSType, item.Item.DiffQty),
+                                                                ' ');
+                                }
+                            }
+
+                            //记录成交时间
+                            item.LastFillTime = DateTimeHelper.Now;
+                        }
+                    }
+
                     if (!IsException)
                     {
-                        foreach (ArbitragingOrderProxyInfo arbitragingOrderProxyInfo in OrderInfo)
+                        foreach (ArbitragingOrderProxyInfo arbitragingOrderProxyInfo in orderInfos)
                         {
                             arbitragingOrderProxyInfo.Proxy.CommitFillOrder(10000);
                         }
@@ -944,7 +955,7 @@ namespace FSArbitragingWindow
             // Cancels are grouped by batch number, because WithdrawOrder is called once per batch
             // proxy.
             Dictionary<long, List<BatchOrderProxyItemInfo>> cancelItems = new Dictionary<long, List<BatchOrderProxyItemInfo>>();
-            foreach (ArbitragingOrderProxyInfo.ArbitragingOrderProxyItem item in AllOrderProxyItems)
+            foreach (ArbitragingOrderProxyInfo.ArbitragingOrderProxyItem item in proxyItems)
             {
                 if (item.IsChecked && IsNeedWithdrawAndOrder(item))
                 {
@@ -983,7 +994,7 @@ namespace FSArbitragingWindow
 
                     foreach (var batchSerialNo in cancelItems.Keys)
                     {
-                        ArbitragingOrderProxyInfo temp = OrderInfo.FirstOrDefault(p => p.BatchSerialNo == batchSerialNo);
+                        ArbitragingOrderProxyInfo temp = orderInfos.FirstOrDefault(p => p.BatchSerialNo == batchSerialNo);
                         if (temp != null)
                         {
                             temp.Proxy.WithdrawOrder(cancelItems[batchSerialNo]);
@@ -1116,88 +1127,95 @@ namespace FSArbitragingWindow
                 IsFilling = true;
             }
 
-            // FillOrder uses the same open, append and commit sequence as TimerProc, except that
-            // it has no interval check.
-            foreach (ArbitragingOrderProxyInfo arbitragingOrderProxyInfo in OrderInfo)
-            {
-                arbitragingOrderProxyInfo.Proxy.BeginFillOrder();
-            }
-
-
-            //对AllOrderItems要过滤是否押进去勾选了才补单
-            foreach (ArbitragingOrderProxyInfo.ArbitragingOrderProxyItem item in AllOrderProxyItems)
-            {
-                if (item.IsChecked && item.Item != null && item.Item.CanFillOrder())
-                {
-                    if (item.Item.Symbol.SymbolType == SymbolType.MoniFuture && ((item.Item.BSType == 'B' && GlobalInfo.Config.FBuyPriceStrategy == "MP") || (item.Item.BSType == 'S' && GlobalInfo.Config.FSellPriceStrategy == "MP")))
-                    {
-                        ArbitragingOrderProxyInfo temp = OrderInfo.FirstOrDefault(p => p.BatchSerialNo == item.BatchSerialNo);
-                        if (temp != null)
-                        {
-                            temp.Proxy.AppendFillOrderItem(item.Item, OrderPriceType.Special, 0, 'A');
-                        }
-                    }
-                    else
-                    {
-                        ArbitragingOrderProxyInfo temp = OrderInfo.FirstOrDefault(p => p.BatchSerialNo == item.BatchSerialNo);
-                        if (temp != null)
-                        {
-                            temp.Proxy.AppendFillOrderItem(item.Item, OrderPriceType.ByPrice,
-                                                           GetPrice(item.Item.Symbol, item.Item.BSType,
-                                                                    item.Item.DiffQty), ' ');
-                        }
-                    }
-
-                    //记录成交时间
-                    item.LastFillTime = DateTimeHelper.Now;
-                }
-            }
-
-
+            // The flag is released however the fill ends, so a throw does not lock out later
+            // fills.
             try
             {
-                if (!IsException)
+                // FillOrder uses the same open, append and commit sequence as TimerProc, except
+                // that it has no interval check.
+                foreach (ArbitragingOrderProxyInfo arbitragingOrderProxyInfo in OrderInfo)
                 {
-                    foreach (ArbitragingOrderProxyInfo arbitragingOrderProxyInfo in OrderInfo)
+                    arbitragingOrderProxyInfo.Proxy.BeginFillOrder();
+                }
+
+
+                //对AllOrderItems要过滤是否押进去勾选了才补单
+                foreach (ArbitragingOrderProxyInfo.ArbitragingOrderProxyItem item in AllOrderProxyItems)
+                {
+                    if (item.IsChecked && item.Item != null && item.Item.CanFillOrder())
                     {
-                        // Every batch's answer is kept, so refused legs can be marked below.
-                        OrderANS ans = arbitragingOrderProxyInfo.Proxy.CommitFillOrder(10000);
-                        if (result == null) result = ans;
-                        else result.OrderANSItems.AddRange(ans.OrderANSItems);
+                        if (item.Item.Symbol.SymbolType == SymbolType.MoniFuture && ((item.Item.BSType == 'B' && GlobalInfo.Config.FBuyPriceStrategy == "MP") || (item.Item.BSType == 'S' && GlobalInfo.Config.FSellPriceStrategy == "MP")))
+                        {
+                            ArbitragingOrderProxyInfo temp = OrderInfo.FirstOrDefault(p => p.BatchSerialNo == item.BatchSerialNo);
+                            if (temp != null)
+                            {
+                                temp.Proxy.AppendFillOrderItem(item.Item, OrderPriceType.Special, 0, 'A');
+                            }
+                        }
+                        else
+                        {
+                            ArbitragingOrderProxyInfo temp = OrderInfo.FirstOrDefault(p => p.BatchSerialNo == item.BatchSerialNo);
+                            if (temp != null)
+                            {
+                                temp.Proxy.AppendFillOrderItem(item.Item, OrderPriceType.ByPrice,
+                                                               GetPrice(item.Item.Symbol, item.Item.BSType,
+                                                                        item.Item.DiffQty), ' ');
+                            }
+                        }
+
+                        //记录成交时间
+                        item.LastFillTime = DateTimeHelper.Now;
                     }
                 }
-            }
-            catch (System.Exception ex)
-            {
-                IsException = true;
-                MessageBox.Show(ex.Message, "警告", MessageBoxButton.OK, MessageBoxImage.Error);
-            }
+
+
+                try
+                {
+                    if (!IsException)
+                    {
+                        foreach (ArbitragingOrderProxyInfo arbitragingOrderProxyInfo in OrderInfo)
+                        {
+                            // Every batch's answer is kept, so refused legs can be marked below.
+                            OrderANS ans = arbitragingOrderProxyInfo.Proxy.CommitFillOrder(10000);
+                            if (result == null) result = ans;
+                            else result.OrderANSItems.AddRange(ans.OrderANSItems);
+                        }
+                    }
+                }
+                catch (System.Exception ex)
+                {
+                    IsException = true;
+                    MessageBox.Show(ex.Message, "警告", MessageBoxButton.OK, MessageBoxImage.Error);
+                }
              
 
-            if (result != null && !result.IsOrderAllSuccess)
-            {
-                foreach (var t in result.OrderANSItems)
+                if (result != null && !result.IsOrderAllSuccess)
                 {
-                    if (t.ErrCode != 0)//在已确认的情况下，返回不是0的情况都是错误的
+                    foreach (var t in result.OrderANSItems)
                     {
-                        var temp = AllOrderProxyItems.FirstOrDefault(x =>
+                        if (t.ErrCode != 0)//在已确认的情况下，返回不是0的情况都是错误的
                         {
-                            ArbitragingOrderProxyInfo.ArbitragingOrderProxyItem item = x as ArbitragingOrderProxyInfo.ArbitragingOrderProxyItem;
-                            if (item != null && item.Item != null)
+                            var temp = AllOrderProxyItems.FirstOrDefault(x =>
                             {
-                                return item.Item.Symbol.ExchID == t.ExchID && item.Item.Symbol.TradeCode == t.StkID;
+                                ArbitragingOrderProxyInfo.ArbitragingOrderProxyItem item = x as ArbitragingOrderProxyInfo.ArbitragingOrderProxyItem;
+                                if (item != null && item.Item != null)
+                                {
+                                    return item.Item.Symbol.ExchID == t.ExchID && item.Item.Symbol.TradeCode == t.StkID;
+                                }
+                                return false;
+                            }) as ArbitragingOrderProxyInfo.ArbitragingOrderProxyItem;
+                            if (temp != null)
+                            {
+                                temp.Status = '3';
                             }
-                            return false;
-                        }) as ArbitragingOrderProxyInfo.ArbitragingOrderProxyItem;
-                        if (temp != null)
-                        {
-                            temp.Status = '3';
                         }
                     }
                 }
             }
-
-            IsFilling = false;
+            finally
+            {
+                IsFilling = false;
+            }
 
             return result;
         }
@@ -1286,18 +1304,23 @@ namespace FSArbitragingWindow
         public void Dispose()
         {
             // The null and IsDisposed guards let Dispose be called more than once. Each child
-            // batch's subscription is disposed along with this one.
+            // batch is disposed along with this one and stops driving it, and the auto fill timer
+            // is released.
             if (SubProxy != null && !SubProxy.IsDisposed)
             {
                 foreach (ArbitragingOrderProxyInfo orderProxyInfo in OrderInfo)
                 {
-                    orderProxyInfo.SubProxy.Dispose();
-                    orderProxyInfo.SubProxy = null;
+                    orderProxyInfo.Proxy.OrderItemUpdate -= Proxy_OrderItemUpdate;
+                    orderProxyInfo.Proxy.StateChanged -= Proxy_StateChanged;
+                    orderProxyInfo.Dispose();
                 }
 
                 SubProxy.Dispose();
 
                 SubProxy = null;
+
+                if (OrderTimer != null)
+                    OrderTimer.Dispose();
             }
         }
 

@@ -28,7 +28,6 @@ namespace Cubic.Quotation
         Stocks = 1,
         StockIndex = 2,
         MoniFuture = 2,
-        StockOption = 2,
     }
 
     public enum SymbolStatus

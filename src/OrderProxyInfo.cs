@@ -144,18 +144,18 @@ namespace FSArbitragingWindow
             {
                 // The `as` casts have no null check, so any entry of another type throws here.
                 // These counts decide whether auto fill switches on by itself.
-                var b2SCount = AllOrderProxyItems.Count(p => (p as ArbitragingOrderProxyInfo.ArbitragingOrderProxyItem).SFFlag == 'S'
+                var stockBuyCount = AllOrderProxyItems.Count(p => (p as ArbitragingOrderProxyInfo.ArbitragingOrderProxyItem).SFFlag == 'S'
                                                           && (p as ArbitragingOrderProxyInfo.ArbitragingOrderProxyItem).Item.BSType == 'B');
-                var s2SCount = AllOrderProxyItems.Count(p => (p as ArbitragingOrderProxyInfo.ArbitragingOrderProxyItem).SFFlag == 'S'
+                var stockSellCount = AllOrderProxyItems.Count(p => (p as ArbitragingOrderProxyInfo.ArbitragingOrderProxyItem).SFFlag == 'S'
                                                           && (p as ArbitragingOrderProxyInfo.ArbitragingOrderProxyItem).Item.BSType == 'S');
-                var f2SCount = AllOrderProxyItems.Count(p => (p as ArbitragingOrderProxyInfo.ArbitragingOrderProxyItem).SFFlag == 'F'
+                var futureBuyCount = AllOrderProxyItems.Count(p => (p as ArbitragingOrderProxyInfo.ArbitragingOrderProxyItem).SFFlag == 'F'
                                                           && (p as ArbitragingOrderProxyInfo.ArbitragingOrderProxyItem).Item.BSType == 'B');
-                var s2FCount = AllOrderProxyItems.Count(p => (p as ArbitragingOrderProxyInfo.ArbitragingOrderProxyItem).SFFlag == 'F'
+                var futureSellCount = AllOrderProxyItems.Count(p => (p as ArbitragingOrderProxyInfo.ArbitragingOrderProxyItem).SFFlag == 'F'
                                                           && (p as ArbitragingOrderProxyInfo.ArbitragingOrderProxyItem).Item.BSType == 'S');
                 // Auto fill is switched on when any leg's side and type has auto fill configured.
                 // Nothing in this handler switches it back off.
-                if ((b2SCount > 0 && GlobalInfo.Config.SBuyAutoFill) || (s2SCount > 0 && GlobalInfo.Config.SSellAutoFill)
-                    || (f2SCount > 0 && GlobalInfo.Config.FBuyAutoFill) || (s2FCount > 0 && GlobalInfo.Config.FSellAutoFill))
+                if ((stockBuyCount > 0 && GlobalInfo.Config.SBuyAutoFill) || (stockSellCount > 0 && GlobalInfo.Config.SSellAutoFill)
+                    || (futureBuyCount > 0 && GlobalInfo.Config.FBuyAutoFill) || (futureSellCount > 0 && GlobalInfo.Config.FSellAutoFill))
                 {
                     IsAutoFill = true;
                 }
@@ -695,37 +695,37 @@ namespace FSArbitragingWindow
         private void RefreshInfo()
         {
             //刷新柱形图
-            ExDouble buy_ko = new ExDouble(0);
-            ExDouble sell_ko = new ExDouble(0);
+            ExDouble buyKnockAmt = new ExDouble(0);
+            ExDouble sellKnockAmt = new ExDouble(0);
 
-            ExDouble yet_buy = new ExDouble(0);
-            ExDouble yet_sell = new ExDouble(0);
+            ExDouble buyUnKnockAmt = new ExDouble(0);
+            ExDouble sellUnKnockAmt = new ExDouble(0);
             // Every entry is cast to ArbitragingOrderProxyItem, so AllOrderProxyItems must hold
             // only that type, or this loop throws.
             foreach (ArbitragingOrderProxyInfo.ArbitragingOrderProxyItem p in AllOrderProxyItems)
             {
                 if (p.Item.BSType == 'B')
                 {
-                    buy_ko += (ExDouble)p.Item.TotalKnockAmt;
+                    buyKnockAmt += p.Item.TotalKnockAmt;
                     // The outstanding amount is (original qty − filled qty) × strategy price ×
                     // ContractTimes, and completed legs count as 0. For example, 100 ordered, 40
                     // filled, price 10.5 and ContractTimes 1 give 630. The strategy price is asked
                     // for UnKnockQty, not the difference used here.
-                    yet_buy += (ExDouble)(p.Item.IsComplete ? 0 : (p.Item.OrigOrderQty - p.Item.TotalKnockQty) * GetPrice(p.Item.Symbol, p.Item.BSType, p.Item.UnKnockQty) * p.Item.Symbol.ContractTimes);
+                    buyUnKnockAmt += p.Item.IsComplete ? 0 : (p.Item.OrigOrderQty - p.Item.TotalKnockQty) * GetPrice(p.Item.Symbol, p.Item.BSType, p.Item.UnKnockQty) * p.Item.Symbol.ContractTimes;
                 }
                 else if (p.Item.BSType == 'S')
                 {
-                    sell_ko += (ExDouble)p.Item.TotalKnockAmt;
-                    yet_sell += (ExDouble)(p.Item.IsComplete ? 0 : (p.Item.OrigOrderQty - p.Item.TotalKnockQty) * GetPrice(p.Item.Symbol, p.Item.BSType, p.Item.UnKnockQty) * p.Item.Symbol.ContractTimes);
+                    sellKnockAmt += p.Item.TotalKnockAmt;
+                    sellUnKnockAmt += p.Item.IsComplete ? 0 : (p.Item.OrigOrderQty - p.Item.TotalKnockQty) * GetPrice(p.Item.Symbol, p.Item.BSType, p.Item.UnKnockQty) * p.Item.Symbol.ContractTimes;
                 }
                  
             }
 
-            BuyKnockAmt = buy_ko;
-            SellKnockAmt = sell_ko;
+            BuyKnockAmt = buyKnockAmt;
+            SellKnockAmt = sellKnockAmt;
 
-            BuyTotalAmt = buy_ko + yet_buy;
-            SellTotalAmt = sell_ko + yet_sell;
+            BuyTotalAmt = buyKnockAmt + buyUnKnockAmt;
+            SellTotalAmt = sellKnockAmt + sellUnKnockAmt;
 
             // A total of 0 enters this branch on purpose: total minus filled is then 0, so the bar
             // gets the Epsilon weight instead of MaxValue.
@@ -853,13 +853,11 @@ namespace FSArbitragingWindow
             // This is the auto fill tick. It runs on a System.Threading.Timer thread-pool thread,
             // not the UI thread. It fills first, then cancels, and it stops itself once
             // WithdrawTimeout has passed.
-            DateTime _newNow = DateTimeHelper.Now;
-
-            TimeSpan tempdtime = _newNow - Now;
+            TimeSpan elapsed = DateTimeHelper.Now - Now;
 
             // WithdrawTimeout is in seconds, counted from the AutoFill call. For example, 300
             // stops auto fill 300000 ms after it started.
-            if (tempdtime.TotalMilliseconds > WithdrawTimeout * 1000)
+            if (elapsed.TotalMilliseconds > WithdrawTimeout * 1000)
             {
                 IsAutoFill = false;
                 OrderTimer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
@@ -1019,7 +1017,7 @@ namespace FSArbitragingWindow
         private bool IsNeedWithdrawAndOrder(ArbitragingOrderProxyInfo.ArbitragingOrderProxyItem item)
         {
             //满足补撤
-            bool _temp_result = false;
+            bool needWithdraw = false;
             //自动补单
             if (item.Item.BSType == 'B')
             {
@@ -1028,17 +1026,17 @@ namespace FSArbitragingWindow
                     TimeSpan interval = DateTimeHelper.Now - item.LastFillTime;
                     if (interval.TotalMilliseconds > GlobalInfo.Config.FBuyWithdrawInterval * 1000)
                     {
-                        _temp_result = true;
+                        needWithdraw = true;
                     }
                 }
                 // A futures buy also qualifies when the stock buy interval has passed, because the
                 // second check runs for every buy leg.
-                if (!_temp_result)
+                if (!needWithdraw)
                 {
                     TimeSpan interval = DateTimeHelper.Now - item.LastFillTime;
                     if (interval.TotalMilliseconds > GlobalInfo.Config.SBuyWithdrawInterval * 1000)
                     {
-                        _temp_result = true;
+                        needWithdraw = true;
                     }
                 }
             }
@@ -1049,19 +1047,19 @@ namespace FSArbitragingWindow
                     TimeSpan interval = DateTimeHelper.Now - item.LastFillTime;
                     if (interval.TotalMilliseconds > GlobalInfo.Config.FSellWithdrawInterval * 1000)
                     {
-                        _temp_result = true;
+                        needWithdraw = true;
                     }
                 }
-                if (!_temp_result)
+                if (!needWithdraw)
                 {
                     TimeSpan interval = DateTimeHelper.Now - item.LastFillTime;
                     if (interval.TotalMilliseconds > GlobalInfo.Config.SSellWithdrawInterval * 1000)
                     {
-                        _temp_result = true;
+                        needWithdraw = true;
                     }
                 }
             }
-            return _temp_result;
+            return needWithdraw;
         }
 
         /// <summary>

@@ -459,7 +459,7 @@ namespace FSArbitragingWindow {
                 var orderrecord = item.Item.Records.OrderByDescending(x => x.OrigSerialNo).FirstOrDefault(x => x.StatusCode != "NF" && x.StatusCode != "NI");
                 if (orderrecord != null) {
                     if (orderrecord.MktOrderFlag != ' ') {
-                        item.LastOrderPrice = (object)Cubic.GlobalInfo.GlobalConst.TransGlobalConstById(Cubic.GlobalInfo.GlobalConst.TransGlobalConstById("Exch_Mkt", item.Item.Symbol.ExchID.ToString()), orderrecord.MktOrderFlag.ToString()); ;
+                        item.LastOrderPrice = Cubic.GlobalInfo.GlobalConst.TransGlobalConstById(Cubic.GlobalInfo.GlobalConst.TransGlobalConstById("Exch_Mkt", item.Item.Symbol.ExchID.ToString()), orderrecord.MktOrderFlag.ToString());
                     }
                     else {
                         item.LastOrderPrice = orderrecord.OrderPrice;
@@ -550,7 +550,7 @@ namespace FSArbitragingWindow {
                     // the exchange-specific market-type text instead of a number.
                     if (arg.OrderRecord.StatusCode == "NS") {
                         if (arg.OrderRecord.MktOrderFlag != ' ') {
-                            item.LastOrderPrice = (object)Cubic.GlobalInfo.GlobalConst.TransGlobalConstById(Cubic.GlobalInfo.GlobalConst.TransGlobalConstById("Exch_Mkt", item.Item.Symbol.ExchID.ToString()), arg.OrderRecord.MktOrderFlag.ToString());
+                            item.LastOrderPrice = Cubic.GlobalInfo.GlobalConst.TransGlobalConstById(Cubic.GlobalInfo.GlobalConst.TransGlobalConstById("Exch_Mkt", item.Item.Symbol.ExchID.ToString()), arg.OrderRecord.MktOrderFlag.ToString());
                         }
                         else {
                             item.LastOrderPrice = arg.OrderRecord.OrderPrice;
@@ -630,7 +630,7 @@ namespace FSArbitragingWindow {
                             // cleared gives 6, only one side cleared gives 5, and neither cleared
                             // leaves the status as it is. A quantity of zero or below counts as
                             // cleared.
-                            if (order.ArbitrageStatus == 1 || order.ArbitrageStatus == 3 || order.ArbitrageStatus == 4 || order.ArbitrageStatus == 5) {
+                            if (order.ArbitrageStatus == 1 || order.ArbitrageStatus == 3 || order.ArbitrageStatus == ArbitrageStatus.平仓开始 || order.ArbitrageStatus == 5) {
                                 if (_orderStkItems != null && _orderFutItems != null && _orderStkItems.Count() > 0 && _orderFutItems.Count() > 0) {
                                     if (_orderStkItems.All(p => p.CurrentQty <= 0)) {
                                         isStkClear = true;
@@ -647,7 +647,7 @@ namespace FSArbitragingWindow {
                                     }
 
                                     if (isStkClear && isFutClear == true) {
-                                        order.ArbitrageStatus = 6;
+                                        order.ArbitrageStatus = ArbitrageStatus.已完成;
                                     }
                                     else if ((isStkClear && !isFutClear) || (!isStkClear && isFutClear == true)) {
                                         order.ArbitrageStatus = 5;
@@ -664,7 +664,7 @@ namespace FSArbitragingWindow {
                                     }
 
                                     if (isFutClear) {
-                                        order.ArbitrageStatus = 6;
+                                        order.ArbitrageStatus = ArbitrageStatus.已完成;
                                     }
                                     else {
                                         order.ArbitrageStatus = 5;
@@ -678,7 +678,7 @@ namespace FSArbitragingWindow {
                                         isStkClear = false;
                                     }
                                     if (isStkClear) {
-                                        order.ArbitrageStatus = 6;
+                                        order.ArbitrageStatus = ArbitrageStatus.已完成;
                                     }
                                     else {
                                         order.ArbitrageStatus = 5;
@@ -695,7 +695,7 @@ namespace FSArbitragingWindow {
                             // 1,000,000 − 0 + 900,000 × 0.000023 + 50 = 1,000,070.7. If the
                             // futures symbol, keyed by exchange id plus stock id, is not found,
                             // the cost is left unchanged.
-                            if (order.ArbitrageStatus < 4) {
+                            if (order.ArbitrageStatus < ArbitrageStatus.平仓开始) {
                                 var symbol = QuotationCenter.QuotCenter.GetSymbol(order.FutureExchId + order.FutureStkId);
                                 if (symbol != null) {
                                     order.FactCost = order.FactBuyAmt - order.FactSellAmt + ((order.FactOpenAmt - order.FactCloseAmt) * FutureTradingFee.GetCustCommision(symbol.Code, symbol.ExchID, symbol.ProductID, symbol.ContractSerialNo, "SPEC").OpenCloseRate) + order.FactTotalFee;
@@ -1096,7 +1096,7 @@ namespace FSArbitragingWindow {
             IsAutoFill = false;
             // -1 for both arguments stops the timer. Clearing IsAutoFill has already re-enabled
             // check boxes for incomplete items and refreshed the buttons.
-            OrderTimer.Change(-1, -1);
+            OrderTimer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
         }
 
         /// <summary>

@@ -1234,15 +1234,15 @@ namespace FSArbitragingWindow
             int i = 0;
             int j = 0;
 
-            int turtleCount = 0;
-            int turtleFill = 0;
+            int sellCount = 0;
+            int sellTradableCount = 0;
 
             var OrderProxyList = OrderManager.GetInstance(null).ProxyInfoItems;
 
             foreach (var item in StockHolding)
             {
                 var diffPositive = 0L;
-                var diffNagative = 0L;
+                var diffNegative = 0L;
 
                 var batchArbitragingNo = DataManager.BatchSerialNo.Where(p => p.ArbitragingNo == item.ArbitrageNo).Select(p => p.BatchSerialNo).ToList();
 
@@ -1273,13 +1273,13 @@ namespace FSArbitragingWindow
 
                         if (busyProxySell != null)
                         {
-                            diffNagative = ((ArbitragingOrderProxyInfo.ArbitragingOrderProxyItem)busyProxySell).Item.DiffQty;
+                            diffNegative = ((ArbitragingOrderProxyInfo.ArbitragingOrderProxyItem)busyProxySell).Item.DiffQty;
                         }
                     }
                     else
                     {
                         diffPositive = DataService.GetNeedQty(batchArbitragingNo, item.StkId, 'B', ' ');
-                        diffNagative = DataService.GetNeedQty(batchArbitragingNo, item.StkId, 'S', ' ');
+                        diffNegative = DataService.GetNeedQty(batchArbitragingNo, item.StkId, 'S', ' ');
                     }
 
                 }
@@ -1300,12 +1300,12 @@ namespace FSArbitragingWindow
                 // A stock still needs selling when what is held minus what is pending to sell
                 // still exceeds ShouldQty. For example, with CurrentQty 1000, 200 pending and
                 // ShouldQty 500, the excess is 300 and the stock is counted.
-                if (item.CurrentQty - diffNagative - item.ShouldQty > 0)
+                if (item.CurrentQty - diffNegative - item.ShouldQty > 0)
                 {
-                    turtleCount++;
+                    sellCount++;
                     if (symbol != null && symbol.Status != SymbolStatus.Close)
                     {
-                        turtleFill++;
+                        sellTradableCount++;
                     }
                 }
             }
@@ -1319,7 +1319,7 @@ namespace FSArbitragingWindow
 
                 // The order here is the reverse of the line above: the tradable count comes first
                 // and the total second.
-                StockZeroCount = string.Format("{0}/{1}", turtleFill, turtleCount);
+                StockZeroCount = string.Format("{0}/{1}", sellTradableCount, sellCount);
             }
             else
             {
@@ -1352,9 +1352,9 @@ namespace FSArbitragingWindow
             if (FutureHolding != null)
             {
                 double d = 0;
-                foreach (FSArbFutureHolding fsh in FutureHolding)
+                foreach (FSArbFutureHolding fah in FutureHolding)
                 {
-                    d = d + fsh.FloatFL;
+                    d = d + fah.FloatFL;
                 }
 
                 FutureGains = d;
@@ -1388,9 +1388,9 @@ namespace FSArbitragingWindow
             if (FutureHolding != null)
             {
                 double d = 0;
-                foreach (FSArbFutureHolding fsh in FutureHolding)
+                foreach (FSArbFutureHolding fah in FutureHolding)
                 {
-                    d = d + fsh.RealizedIncome;
+                    d = d + fah.RealizedIncome;
                 }
 
                 FutureRealGains = d;
@@ -1421,11 +1421,11 @@ namespace FSArbitragingWindow
                         }
                     }
 
-                    foreach (FSArbFutureHolding fsh in FutureHolding.ToList())
+                    foreach (FSArbFutureHolding fah in FutureHolding.ToList())
                     {
-                        if (!resubLi.Contains(fsh.Symbol))
+                        if (!resubLi.Contains(fah.Symbol))
                         {
-                            resubLi.Add(fsh.Symbol);
+                            resubLi.Add(fah.Symbol);
                         }
                     }
 

@@ -104,21 +104,21 @@ namespace FSArbitragingWindow
                         // Null order items are dropped, so a basket's OrderList may be shorter
                         // than its OrderInput.OrderList.
                         if (item == null) continue;
-                        StockOrderInfo ordeInfo = new StockOrderInfo();
-                        ordeInfo.MktOrderFlag = item.MktOrderFlag;
-                        ordeInfo.OrderPrice = item.OrderPrice;
-                        ordeInfo.AcctID = TradeCenter.TraCenter.GetAcctID(item.InternalAcctId);
-                        ordeInfo.BSType = item.BSType;
-                        ordeInfo.OrdQty = item.OrderQty;
-                        ordeInfo.OCFlag = item.OCFlag;
+                        StockOrderInfo orderInfo = new StockOrderInfo();
+                        orderInfo.MktOrderFlag = item.MktOrderFlag;
+                        orderInfo.OrderPrice = item.OrderPrice;
+                        orderInfo.AcctID = TradeCenter.TraCenter.GetAcctID(item.InternalAcctId);
+                        orderInfo.BSType = item.BSType;
+                        orderInfo.OrdQty = item.OrderQty;
+                        orderInfo.OCFlag = item.OCFlag;
                         // The quotation lookup key is the exchange id directly followed by the
                         // stock id.
-                        ordeInfo.Symbol = BusinessCenter.QuotationCenter.GetSymbol(item.ExchID + item.StkID);
-                        orderList.Add(ordeInfo);
+                        orderInfo.Symbol = BusinessCenter.QuotationCenter.GetSymbol(item.ExchID + item.StkID);
+                        orderList.Add(orderInfo);
                     }
 
                     int stockBuyCount = 0;
-                    int fecuCloseCount = 0, futureCount = 0;
+                    int futureCloseCount = 0, futureCount = 0;
 
                     double stockBuyAmt = 0;
                     double futureSellAmt = 0, futureCloseAmt = 0;
@@ -144,13 +144,13 @@ namespace FSArbitragingWindow
                             // Closes are scaled by the contract multiplier. For example, price
                             // 4000, quantity 2 and ContractTimes 300 give 2,400,000.
                             futureCloseAmt = (double)((ExDouble)futureCloseAmt + item.OrderPrice * (ExDouble)item.OrdQty * (ExDouble)item.Symbol.ContractTimes);
-                            fecuCloseCount += 1;
+                            futureCloseCount += 1;
                         }
 
                     }
                     // Tuple mapping: Item2 is the arbitrage number, Item3 the basket name and
                     // Item4 the futures stock id.
-                    DetailList.Add(new DetailInfo() { ArbitragingNo = detail.Item2, BasketName = detail.Item3, FutureStkId = detail.Item4, SellAmt = futureSellAmt, SellCount = futureCount, BuyCount = stockBuyCount, BuyAmt = stockBuyAmt, CloseAmt = futureCloseAmt, CloseCount = fecuCloseCount, OrderList = orderList });
+                    DetailList.Add(new DetailInfo() { ArbitragingNo = detail.Item2, BasketName = detail.Item3, FutureStkId = detail.Item4, SellAmt = futureSellAmt, SellCount = futureCount, BuyCount = stockBuyCount, BuyAmt = stockBuyAmt, CloseAmt = futureCloseAmt, CloseCount = futureCloseCount, OrderList = orderList });
                 }
 
                 double height = 0;

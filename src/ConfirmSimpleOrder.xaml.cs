@@ -145,17 +145,17 @@ namespace FSArbitragingWindow
                     // Null order items are skipped, so OrderList.Count may be less than
                     // Input.OrderList.Count.
                     if (item == null) continue;
-                    StockOrderInfo ordeInfo = new StockOrderInfo();
-                    ordeInfo.MktOrderFlag = item.MktOrderFlag;
-                    ordeInfo.OrderPrice = item.OrderPrice;
-                    ordeInfo.AcctID = TradeCenter.TraCenter.GetAcctID(item.InternalAcctId);
-                    ordeInfo.BSType = item.BSType;
-                    ordeInfo.OrdQty = item.OrderQty;
-                    ordeInfo.OCFlag = item.OCFlag;
+                    StockOrderInfo orderInfo = new StockOrderInfo();
+                    orderInfo.MktOrderFlag = item.MktOrderFlag;
+                    orderInfo.OrderPrice = item.OrderPrice;
+                    orderInfo.AcctID = TradeCenter.TraCenter.GetAcctID(item.InternalAcctId);
+                    orderInfo.BSType = item.BSType;
+                    orderInfo.OrdQty = item.OrderQty;
+                    orderInfo.OCFlag = item.OCFlag;
                     // The quotation lookup key is the exchange id directly followed by the stock
                     // id.
-                    ordeInfo.Symbol = BusinessCenter.QuotationCenter.GetSymbol(item.ExchID + item.StkID);
-                    OrderList.Add(ordeInfo);
+                    orderInfo.Symbol = BusinessCenter.QuotationCenter.GetSymbol(item.ExchID + item.StkID);
+                    OrderList.Add(orderInfo);
                 }
 
                 int stockBuyCount = 0;

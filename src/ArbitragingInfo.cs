@@ -64,16 +64,16 @@ namespace FSArbitragingWindow
             CalculateAnnualIncomeRate();
             CalculateBuyAmt();
             CalculateReplaceCash();
-            OrderManager rpmngr = OrderManager.GetInstance(null);
+            OrderManager manager = OrderManager.GetInstance(null);
             // The shared OrderManager list is reused when it has items. Otherwise the DataManager
             // list is installed into it, so every instance watches the same collection.
-            if (rpmngr.ArbitragingList == null || rpmngr.ArbitragingList.Count == 0)
+            if (manager.ArbitragingList == null || manager.ArbitragingList.Count == 0)
             {
-                ArbitragingList = rpmngr.ArbitragingList = (FSArbitragingWindow.DataManager.ArbitragingList);
+                ArbitragingList = manager.ArbitragingList = (FSArbitragingWindow.DataManager.ArbitragingList);
             }
             else
             {
-                ArbitragingList = rpmngr.ArbitragingList;
+                ArbitragingList = manager.ArbitragingList;
             }
             
             if (ArbitragingList != null)
@@ -268,7 +268,7 @@ namespace FSArbitragingWindow
                 // by basket-symbol ContractTimes over future ContractTimes. The result is rounded
                 // to 2 decimals. Example: prices 4000 and 3990, both ContractTimes 300, BImpact 2,
                 // fees 600 gives 10 - 2 - 2 = 6.
-                ComOpenYield = Math.Round((FutureSymbol.GetLastPrice() - ComboSymbol.Symbol.GetLastPrice()) * ComboSymbol.ContractTimes / FutureSymbol.ContractTimes - ComboSymbol.BImpact - ((double)this.ExpectedTotalFee / (double)ComboSymbol.ContractTimes) * ((double)ComboSymbol.Symbol.ContractTimes / (double)FutureSymbol.ContractTimes), 2);
+                ComOpenYield = Math.Round((FutureSymbol.GetLastPrice() - ComboSymbol.Symbol.GetLastPrice()) * ComboSymbol.ContractTimes / FutureSymbol.ContractTimes - ComboSymbol.BImpact - (this.ExpectedTotalFee / (double)ComboSymbol.ContractTimes) * ((double)ComboSymbol.Symbol.ContractTimes / (double)FutureSymbol.ContractTimes), 2);
             }
         }
 

@@ -4,7 +4,6 @@ using System.Windows.Data;
 using System.Windows.Markup;
 using System.Globalization;
 using Cubic.GlobalInfo;
-using System.Windows.Data;  
 
 
 namespace FSArbitragingWindow

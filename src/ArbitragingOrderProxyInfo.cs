@@ -1094,8 +1094,8 @@ namespace FSArbitragingWindow {
 
         public void StopAutoFill () {
             IsAutoFill = false;
-            // -1 for both arguments stops the timer. Clearing IsAutoFill has already re-enabled
-            // check boxes for incomplete items and refreshed the buttons.
+            // Timeout.Infinite for both arguments stops the timer. Clearing IsAutoFill has already
+            // re-enabled check boxes for incomplete items and refreshed the buttons.
             OrderTimer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
         }
 
